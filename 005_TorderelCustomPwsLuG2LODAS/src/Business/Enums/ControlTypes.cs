@@ -1,0 +1,13 @@
+/*
+ * Unknown comes first and is therefore the default value 0.
+ */
+namespace Torderel.Custom.Pws.LuG2LODAS.Business.Enums
+{
+    public enum ControlTypes
+    {
+        Unknown,
+        Consult,
+        Client,
+        La
+    }
+}
