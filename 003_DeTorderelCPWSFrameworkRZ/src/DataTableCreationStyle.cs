@@ -2,6 +2,7 @@
  * Holds process-wide settings for building data tables. A single lazily created instance exposes
  * the column style and the column names used for advisor and client.
  */
+using De.Torderel.CPWS.Framework.RZ.Enums;
 namespace De.Torderel.CPWS.Framework.RZ
 {
     public class DataTableCreationStyle

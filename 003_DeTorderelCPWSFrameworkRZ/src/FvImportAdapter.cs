@@ -9,12 +9,16 @@
  * calls must run in this order.
  */
 using System;
+using De.Torderel.CPWS.Framework.RZ.Enums;
 using System.Collections.Generic;
 using System.Data;
 using System.Text;
 using System.IO;
 
-using De.Torderel.CPWS.Framework.Utils;
+using De.Torderel.CPWS.Framework.Utils.Helpers;
+using De.Torderel.CPWS.Framework.Utils.Logging;
+using De.Torderel.CPWS.Framework.Utils.Files;
+using De.Torderel.CPWS.Framework.Utils.Security;
 
 namespace De.Torderel.CPWS.Framework.RZ
 {

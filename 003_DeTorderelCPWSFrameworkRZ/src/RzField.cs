@@ -4,6 +4,7 @@
  * ClrType sets that column's type, and a non-null DecimalPlace feeds the decimal place map.
  */
 using System;
+using De.Torderel.CPWS.Framework.RZ.Enums;
 
 namespace De.Torderel.CPWS.Framework.RZ
 {
@@ -65,15 +66,6 @@ namespace De.Torderel.CPWS.Framework.RZ
 
     }
 
-
-
-    public enum RzFieldTypeEnum
-    {
-        None,
-        C,
-        N,
-        T
-    }
 
 
 

@@ -8,10 +8,11 @@
  * rather than thrown.
  */
 using System;
+using De.Torderel.CPWS.Framework.RZ.Enums;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
-using De.Torderel.CPWS.Framework.Utils;
+using De.Torderel.CPWS.Framework.Utils.Logging;
 using Torderel.CC.Interfaces;
 
 namespace De.Torderel.CPWS.Framework.RZ
@@ -194,5 +195,4 @@ namespace De.Torderel.CPWS.Framework.RZ
 
   }
 
-    public enum RzFolderState { Unknown, Complete, Sent, Pending, Terminated }
 } // end namespace

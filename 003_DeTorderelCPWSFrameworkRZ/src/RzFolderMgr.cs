@@ -10,11 +10,16 @@
  * records the file names in the XML.
  */
 using System;
+using De.Torderel.CPWS.Framework.RZ.Enums;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Xml.Linq;
 using De.Torderel.CPWS.Framework.Utils;
+using De.Torderel.CPWS.Framework.Utils.Helpers;
+using De.Torderel.CPWS.Framework.Utils.Logging;
+using De.Torderel.CPWS.Framework.Utils.Security;
+using De.Torderel.CPWS.Framework.Utils.Threads;
 using Torderel.CC.Interfaces;
 using System.Text;
 using System.Runtime.Serialization;

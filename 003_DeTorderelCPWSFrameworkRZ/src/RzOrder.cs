@@ -8,11 +8,13 @@
  * which PopulateRawData also uses to load the file's bytes.
  */
 using System;
+using De.Torderel.CPWS.Framework.RZ.Enums;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Data;
-using De.Torderel.CPWS.Framework.Utils;
+using De.Torderel.CPWS.Framework.Utils.Helpers;
+using De.Torderel.CPWS.Framework.Utils.Logging;
 
 namespace De.Torderel.CPWS.Framework.RZ
 {
@@ -414,6 +416,5 @@ namespace De.Torderel.CPWS.Framework.RZ
         #endregion
     } // end class RzOrder
 
-    public enum DataTableColumnStyle { NONE, USE_KZF, USE_FIELDNAME }
 
 } // end namespace De.Torderel.CPWS.Framework.RZ

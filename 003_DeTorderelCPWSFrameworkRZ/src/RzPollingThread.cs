@@ -4,7 +4,7 @@
  * returns the current folder's CurrentProgress. The handler passed to the constructor is
  * subscribed to Notify, and the delay is stored in _delay.
  */
-using De.Torderel.CPWS.Framework.Utils;
+using De.Torderel.CPWS.Framework.Utils.Threads;
 using Torderel.CC.Interfaces;
 
 namespace De.Torderel.CPWS.Framework.RZ

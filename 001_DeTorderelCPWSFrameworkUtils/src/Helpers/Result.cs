@@ -46,6 +46,15 @@ namespace De.Torderel.CPWS.Framework.Utils.Helpers
 		}
 
     /// <summary>
+    /// Fehlermeldung (derselbe Wert wie ErrMsg)
+    /// </summary>
+    public string ErrorMessage
+    {
+      get { return _errMsg; }
+      set { _errMsg = value; }
+    }
+
+    /// <summary>
     /// Erfolgsmeldung
     /// </summary>
     public string SuccessMsg

@@ -20,7 +20,19 @@ namespace De.Torderel.CPWS.Framework.Utils.Logging
     Warning,
     Info,
     FailureAudit,
-    SuccessAudit
+    SuccessAudit,
+    Debug,
+
+    // further names of the same levels used by callers
+    LOG_ERROR = Error,
+    LL_ERROR = Error,
+    LogLevel_Error = Error,
+    LOG_WARN = Warning,
+    Warn = Warning,
+    Issue = Warning,
+    Information = Info,
+    LOG_DEBUG = Debug,
+    LL_DEBUG = Debug
   }
 
   public interface ILogger : IDisposable

@@ -484,7 +484,7 @@ namespace De.Torderel.CPWS.Framework.RZ.DatenRZ
                 strStmt = "SELECT * FROM [" + DBScheme + "].[" + TableName + "]";
                 // The adapter filled here is the one UpdateTable uses at the end; after the delete
                 // the loaded table holds only the schema.
-                _dsData = MyDB.GetDataSet(strStmt, TableName, ref _sdAdapter);
+                _dsData = MyDB.GetDataSet(strStmt, TableName, out _sdAdapter);
 
                 string outString;
                 // Decoded with _encWin1252; a response with no _chFirstSep character anywhere is
@@ -711,7 +711,7 @@ namespace De.Torderel.CPWS.Framework.RZ.DatenRZ
                     }
 
                     strStmt = "SELECT * FROM [" + DBScheme + "].[" + TableName + "]";
-                    _dsData = MyDB.GetDataSet(strStmt, TableName, ref _sdAdapter);
+                    _dsData = MyDB.GetDataSet(strStmt, TableName, out _sdAdapter);
                 }
                 else
                 {
@@ -719,7 +719,7 @@ namespace De.Torderel.CPWS.Framework.RZ.DatenRZ
                     // adapter get the table's shape; that row stays unchanged, so the update at
                     // the end writes only the new rows.
                     strStmt = "SELECT TOP(1)* FROM [" + DBScheme + "].[" + TableName + "]";
-                    _dsData = MyDB.GetDataSet(strStmt, TableName, ref _sdAdapter);
+                    _dsData = MyDB.GetDataSet(strStmt, TableName, out _sdAdapter);
                 }
 
                 string outString;
@@ -935,12 +935,12 @@ namespace De.Torderel.CPWS.Framework.RZ.DatenRZ
                     }
 
                     strStmt = "SELECT * FROM [" + DBScheme + "].[" + TableName + "]";
-                    _dsData = MyDB.GetDataSet(strStmt, TableName, ref _sdAdapter);
+                    _dsData = MyDB.GetDataSet(strStmt, TableName, out _sdAdapter);
                 }
                 else
                 {
                     strStmt = "SELECT TOP(1)* FROM [" + DBScheme + "].[" + TableName + "]";
-                    _dsData = MyDB.GetDataSet(strStmt, TableName, ref _sdAdapter);
+                    _dsData = MyDB.GetDataSet(strStmt, TableName, out _sdAdapter);
                 }
 
                 string outString;
