@@ -1,0 +1,76 @@
+/*
+ * Test helper: a fresh host folder (TORDEREL_HOST_ROOT) per test with the host services of the
+ * stand-ins registered in Globals, as the programs' Run does it.
+ */
+using System;
+using System.Diagnostics;
+using System.IO;
+using De.Torderel.CPWS.Framework.Utils;
+using Torderel;
+using Torderel.ConfigDB;
+using Torderel.Framework.Data;
+using Torderel.Framework.WorkItemModel;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace LuG2LODAS.Tests
+{
+    public class TestHost : IDisposable
+    {
+        public string Root { get; }
+
+        public TestHost()
+        {
+            Root = Path.Combine(Path.GetTempPath(), "l2l-test-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Root);
+            Environment.SetEnvironmentVariable("TORDEREL_HOST_ROOT", Root);
+            var settings = HostSettings.Load();
+            var configDB = new ConfigDBManager(settings);
+            var connections = new TorderelSqlConnectionManager(settings, configDB);
+            var root = new WorkItem();
+            root.Services.Add(configDB);
+            root.Services.Add(connections);
+            root.Services.Add(new SqlAdmin());
+            root.Services.Add<IDimitra>(new Dimitra(connections));
+            Globals.Init(root);
+        }
+
+        /// <summary>The repository's root folder (where the solution file lies).</summary>
+        public static string RepoDir
+        {
+            get
+            {
+                var dir = AppDomain.CurrentDomain.BaseDirectory;
+                while (!File.Exists(Path.Combine(dir, "LuG2LODAS.slnx"))) dir = Path.GetDirectoryName(dir.TrimEnd('/'));
+                return dir;
+            }
+        }
+
+        /// <summary>Starts a program of this build under Mono as the README does and returns its output.</summary>
+        public string RunProgram(string exe, string args, out int exitCode)
+        {
+            var info = new ProcessStartInfo("mono", "\"" + exe + "\" " + args)
+            {
+                UseShellExecute = false,
+                RedirectStandardOutput = true,
+                RedirectStandardInput = true
+            };
+            info.EnvironmentVariables["TORDEREL_HOST_ROOT"] = Root;
+            info.EnvironmentVariables["MONO_IOMAP"] = "all";
+            using (var process = Process.Start(info))
+            {
+                process.StandardInput.Close();
+                var output = process.StandardOutput.ReadToEnd();
+                process.WaitForExit(60000);
+                exitCode = process.ExitCode;
+                return output;
+            }
+        }
+
+        public void Dispose()
+        {
+            try { Directory.Delete(Root, true); } catch (IOException) { }
+        }
+    }
+}
