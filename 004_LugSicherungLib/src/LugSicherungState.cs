@@ -16,6 +16,17 @@ namespace LugSicherungLib
 
         RequestFailed,
 
-        ResponseFailed
+        ResponseFailed,
+
+        Complete,
+
+        // names of the same states as the fetch driver raises them and the form reads them
+        Undefined = Unknown,
+        InProgress = Request,
+        RZAnswerReceived = Response,
+        Completed = Succeeded,
+        Successful = Succeeded,
+        Error = RequestFailed,
+        Canceled = RequestFailed
     }
 }

@@ -6,7 +6,7 @@ using System.Windows.Forms;
 
 namespace De.Torderel.CPWS.Framework.Utils.Threads
 {
-  public class SyncBridgeControl : Control
+  public class SyncBridgeControl : UserControl
   {
     public SyncBridgeControl()
     {

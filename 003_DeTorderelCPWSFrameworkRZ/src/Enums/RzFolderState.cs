@@ -9,6 +9,10 @@ namespace De.Torderel.CPWS.Framework.RZ.Enums
         Complete,
         Sent,
         Pending,
-        Terminated
+        Terminated,
+
+        // names that the fetch driver waits for: stored at the centre, or sent and waiting for the reply
+        In_DB = Complete,
+        RZ_Antwort_warten = Sent
     }
 }

@@ -118,7 +118,7 @@ namespace Torderel.Custom.Pws.LuG2LODAS.Business
 
                 var xmlDataContext = new Xml.XmlDataContext();
 
-                var data = new MetaData { MandantLODAS = mandant, BerateLODAS = berater };
+                var data = new MetaData { MandantLODAS = mandant, BeraterLODAS = berater };
                 // The named query template comes from the current XML query set and is filled with
                 // the client numbers in MetaData; a failed lookup returns its Result unchanged.
                 result = xmlDataContext.GetSqlQueryFromXmlDoc(XmlMode.Current, "select_Anwendung_Berater_Mandantenuebernahme_DBPath", data, null, out sqlQueryStmt);

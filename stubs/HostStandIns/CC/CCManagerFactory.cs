@@ -1,6 +1,7 @@
 /*
  * Stand-in for the host's way of providing the communication centre manager (ICCManager), written
- * for this project. The implementation comes later; for now Create returns null.
+ * for this project. Returns the disk-backed stand-in manager (CCManager.cs) with its store folder
+ * (setting CCStoreDir) and the computing-centre stand-in (RzStandIn.cs).
  */
 namespace Torderel.CC.Interfaces
 {
@@ -8,7 +9,7 @@ namespace Torderel.CC.Interfaces
     {
         public static ICCManager Create(Torderel.HostSettings settings)
         {
-            return null;
+            return new Torderel.CC.StandIn.CCManager(settings);
         }
     }
 }

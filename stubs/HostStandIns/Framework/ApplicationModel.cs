@@ -8,7 +8,11 @@ using System.Collections.Generic;
 using Torderel.CC.Interfaces;
 using Torderel.ConfigDB;
 using Torderel.DBMpro.Interface;
+using System.Security.Principal;
+using System.Threading;
 using Torderel.Framework.Data;
+using Torderel.Framework.Security;
+using Torderel.Framework.Security.Authorization;
 
 namespace Torderel.Framework.WorkItemModel
 {
@@ -70,6 +74,10 @@ namespace Torderel.Framework.ApplicationModel
             RootWorkItem.Services.Add<IDimitra>(new Dimitra(connections));
             RootWorkItem.Services.Add<ICCManager>(CCManagerFactory.Create(settings));
             RootWorkItem.Services.Add<IDBMService>(new DBMService());
+            RootWorkItem.Services.Add<SecurityManager>(new SecurityManager());
+            RootWorkItem.Services.Add<AuthorizationService>(new AuthorizationService(settings));
+            // the signed-in user
+            Thread.CurrentPrincipal = new TorderelPrincipal(new GenericIdentity(Environment.UserName, "StandIn"));
             Start();
         }
     }

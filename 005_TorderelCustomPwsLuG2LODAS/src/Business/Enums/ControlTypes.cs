@@ -8,6 +8,12 @@ namespace Torderel.Custom.Pws.LuG2LODAS.Business.Enums
         Unknown,
         Consult,
         Client,
-        La
+        La,
+        Pruefer,
+        IdentMittel,
+
+        // the grid's advisor and client columns are formatted as numbers
+        Betreuer = Consult,
+        Mandantennr = Client
     }
 }

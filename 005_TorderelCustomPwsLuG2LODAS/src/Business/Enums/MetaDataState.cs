@@ -28,6 +28,13 @@ namespace Torderel.Custom.Pws.LuG2LODAS.Business.Enums
 
         Complete = 4,
 
-        OldVersion = 5
+        OldVersion = 5,
+
+        // the same codes as the status ids of LuG_tbl_STATUS, named as the main form reads them
+        Initial = 1,
+        OpenWithDataLugVorhanden = 2,
+        StatusOpenWithLuGInWork = 3,
+        OpenProgressed = 4,
+        OpenWithDataLuGVorhanden = 5
     }
 }

@@ -17,7 +17,7 @@ namespace Torderel.Custom.Pws.LuG2LODAS.Business.LodasImport
         {
             // Activator.CreateInstance throws a COMException if the class is not registered on the
             // machine.
-            _lodasImport = (LsDatenInterface)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("33DA6333-F5DA-11D4-8A3E-0030050777C7")));
+            _lodasImport = (ILsDatenInterface)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("33DA6333-F5DA-11D4-8A3E-0030050777C7")));
             _lodasImport.SetSilentMode(silentMode);
         }
 

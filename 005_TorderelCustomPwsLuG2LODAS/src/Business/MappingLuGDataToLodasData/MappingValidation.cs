@@ -16,7 +16,7 @@ using De.Torderel.CPWS.Framework.Utils.Logging;
 using Torderel.Custom.Pws.LuG2LODAS.Business.Xml;
 using Torderel.Custom.Pws.LuG2LODAS.Data.LugToLodas;
 using Torderel.Custom.Pws.LuG2LODAS.Presentation.UserControls;
-using Torderel.Custom.Pws.LuG2LODAS.Resources;
+
 
 namespace Torderel.Custom.Pws.LuG2LODAS.Business.MappingLuGDataToLodasData
 {

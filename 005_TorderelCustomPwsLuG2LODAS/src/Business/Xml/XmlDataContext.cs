@@ -17,7 +17,7 @@ using System.Xml;
 using Torderel.Custom.Pws.LuG2LODAS.Business.Enums;
 using De.Torderel.CPWS.Framework.Utils.Helpers;
 using De.Torderel.CPWS.Framework.Utils.Logging;
-using Common = Torderel.Custom.Pws.LuG2LODAS.Business.Common;
+using Common = Torderel.Custom.Pws.LuG2LODAS.Common;
 
 namespace Torderel.Custom.Pws.LuG2LODAS.Business.Xml
 {
@@ -569,7 +569,7 @@ namespace Torderel.Custom.Pws.LuG2LODAS.Business.Xml
                     // Each placeholder includes its closing bracket, so <mandant> cannot match
                     // inside <mandant_spec> and <fromdate> cannot match inside <lstfromdate>; the
                     // order of these replacements therefore does not change the result.
-                    stmtString = stmtString.Replace("<berater>", metaData.BerateLODAS.ToString());
+                    stmtString = stmtString.Replace("<berater>", metaData.BeraterLODAS.ToString());
                     stmtString = stmtString.Replace("<mandant>", metaData.MandantLODAS.ToString());
                     stmtString = stmtString.Replace("<mandant_spec>", metaData.MandantLODASSpec.ToString());
                     stmtString = stmtString.Replace("<berater_lug>", metaData.BeraterLuG.ToString());

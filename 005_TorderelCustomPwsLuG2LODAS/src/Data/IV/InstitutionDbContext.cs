@@ -107,7 +107,7 @@ namespace Torderel.Custom.Pws.LuG2LODAS.Data.IV
                     return result;
                 }
 
-                result = xmlDataContext.GetSqlQueryFromXmlDoc(XmlMode.Institution, "select_KRB", metaData, null, out var sqlQueryToImport);
+                result = xmlDataContext.GetSqlQueryFromXmlDoc(XmlMode.Institution, "select_KRB", metaData, null, out System.Text.StringBuilder sqlQueryToImport);
                 if (!result.OpSucceeded)
                 {
                     return result;
@@ -121,7 +121,7 @@ namespace Torderel.Custom.Pws.LuG2LODAS.Data.IV
 
                 if (sqlQueryToImport != null)
                 {
-                    result = xmlDataContext.GetSqlQueryFromXmlDoc(XmlMode.Institution, "insert_KRB", metaData, null, out var sqlQueryInsertString);
+                    result = xmlDataContext.GetSqlQueryFromXmlDoc(XmlMode.Institution, "insert_KRB", metaData, null, out System.Text.StringBuilder sqlQueryInsertString);
                     if (!result.OpSucceeded)
                     {
                         return result;

@@ -12,7 +12,7 @@ using De.Torderel.CPWS.Framework.Utils.Logging;
 using Torderel.Custom.Pws.LuG2LODAS.Business;
 using Torderel.Custom.Pws.LuG2LODAS.Business.Enums;
 using Torderel.Custom.Pws.LuG2LODAS.Business.Xml;
-using Torderel.Custom.Pws.LuG2LODAS.Common;
+using static Torderel.Custom.Pws.LuG2LODAS.Common;
 
 namespace Torderel.Custom.Pws.LuG2LODAS.Data.Lodas
 {
@@ -50,7 +50,7 @@ namespace Torderel.Custom.Pws.LuG2LODAS.Data.Lodas
                     "select_consult_client",
                     metaData,
                     null,
-                    out var sqlQuery);
+                    out System.Text.StringBuilder sqlQuery);
                 if (!result.OpSucceeded)
                 {
                     return result;

@@ -20,7 +20,7 @@ using Torderel.Custom.Pws.LuG2LODAS.Business;
 using Torderel.Custom.Pws.LuG2LODAS.Business.Enums;
 using Torderel.Custom.Pws.LuG2LODAS.Business.Xml;
 using Torderel.Custom.Pws.LuG2LODAS.Presentation;
-using static Torderel.Custom.Pws.LuG2LODAS.Common.AppDtvConfig;
+using static Torderel.Custom.Pws.LuG2LODAS.Common;
 
 namespace Torderel.Custom.Pws.LuG2LODAS.Data.LuG
 {
@@ -92,9 +92,9 @@ namespace Torderel.Custom.Pws.LuG2LODAS.Data.LuG
             SqlConnection sqlConnection = null;
             string dbConnection;
             // When the folder is missing, _db keeps its previous value and null is returned.
-            if (Directory.Exists($"{CurrentActiveDataDir}\\{dbFolder}"))
+            if (Directory.Exists($"{AppDtvConfig.CurrentActiveDataDir}\\{dbFolder}"))
             {
-                _db = new DBFunctions($"{CurrentActiveDataDir}\\{dbFolder}\\lug.mdf", out dbConnection);
+                _db = new DBFunctions($"{AppDtvConfig.CurrentActiveDataDir}\\{dbFolder}\\lug.mdf", out dbConnection);
                 sqlConnection = _db.Connection.Connection;
             }
             return sqlConnection;
@@ -111,7 +111,7 @@ namespace Torderel.Custom.Pws.LuG2LODAS.Data.LuG
             berater = -1;
             mandant = -1;
             var xmlDataContext = new XmlDataContext();
-            result = xmlDataContext.GetSqlQueryFromXmlDoc(XmlMode.LuG, "select_Consult_Client", null, null, out var sqlQuery);
+            result = xmlDataContext.GetSqlQueryFromXmlDoc(XmlMode.LuG, "select_Consult_Client", null, null, out StringBuilder sqlQuery);
             if (!result.OpSucceeded || sqlQuery == null)
             {
                 return result;

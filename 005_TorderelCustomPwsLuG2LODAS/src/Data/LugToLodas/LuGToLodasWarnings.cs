@@ -10,7 +10,7 @@
 using De.Torderel.CPWS.Framework.Utils.DB;
 using De.Torderel.CPWS.Framework.Utils.Helpers;
 using De.Torderel.CPWS.Framework.Utils.Logging;
-using De.Torderel.CPWS.Framework.Utils.Windows;
+
 using Torderel.Custom.Pws.LuG2LODAS.Business;
 using Torderel.Custom.Pws.LuG2LODAS.Business.Xml;
 using System;
