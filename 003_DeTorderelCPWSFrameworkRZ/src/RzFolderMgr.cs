@@ -16,6 +16,7 @@ using System.IO;
 using System.Linq;
 using System.Xml.Linq;
 using De.Torderel.CPWS.Framework.Utils;
+using De.Torderel.CPWS.Framework.Utils.ConfigDB;
 using De.Torderel.CPWS.Framework.Utils.Helpers;
 using De.Torderel.CPWS.Framework.Utils.Logging;
 using De.Torderel.CPWS.Framework.Utils.Security;
@@ -377,9 +378,10 @@ namespace De.Torderel.CPWS.Framework.RZ
 
         /// <summary>
         /// Key handed to Crypto.EncryptString for every response text file and exposed through
-        /// StrSafety.
+        /// StrSafety: the 8-character DES key of the setting RzSafetyKey of the CPWS framework
+        /// component, read when it is used.
         /// </summary>
-        private static string _strSafety = "<encryption-key>";
+        private static string _strSafety => new ConfigDBNet(ConfigDBCompSpec.GetCpwsFrameworkSpec()).GetProperty("RzSafetyKey");
 
         public void StopFileSystemWatcher()
         {

@@ -6,9 +6,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using De.Torderel.CPWS.Framework.Utils;
-using Torderel;
-using Torderel.ConfigDB;
-using Torderel.Framework.Data;
+using Torderel.Framework.ApplicationModel;
 using Torderel.Framework.WorkItemModel;
 using Xunit;
 
@@ -25,15 +23,17 @@ namespace LuG2LODAS.Tests
             Root = Path.Combine(Path.GetTempPath(), "l2l-test-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Root);
             Environment.SetEnvironmentVariable("TORDEREL_HOST_ROOT", Root);
-            var settings = HostSettings.Load();
-            var configDB = new ConfigDBManager(settings);
-            var connections = new TorderelSqlConnectionManager(settings, configDB);
-            var root = new WorkItem();
-            root.Services.Add(configDB);
-            root.Services.Add(connections);
-            root.Services.Add(new SqlAdmin());
-            root.Services.Add<IDimitra>(new Dimitra(connections));
-            Globals.Init(root);
+            var app = new HostApp();
+            app.Run();
+            Globals.Init(app.RootWorkItem);
+        }
+
+        /// <summary>The host's application frame with the services it registers, and no program.</summary>
+        private class HostApp : ApplicationBase<WorkItem>
+        {
+            protected override void Start()
+            {
+            }
         }
 
         /// <summary>The repository's root folder (where the solution file lies).</summary>
