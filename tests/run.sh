@@ -7,7 +7,15 @@ export MONO_IOMAP=all
 
 dotnet build LuG2LODAS.slnx -c Release -nologo -v q || exit 1
 
+# the SQL Server stand-in for the tests that use databases
+port=${TORDEREL_SQLSERVERPORT:-14330}
+export TORDEREL_SQLSERVERPORT=$port
 results=$(mktemp -d)
+dotnet stubs/SqlServer/bin/Release/net10.0/SqlServerStandIn.dll --port "$port" > "$results/sqlserver.log" 2>&1 &
+sqlserver=$!
+trap 'kill $sqlserver 2>/dev/null' EXIT
+for i in $(seq 1 100); do grep -q listening "$results/sqlserver.log" && break; sleep 0.1; done
+
 runner=$(find "${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3" -name xunit.console.exe -path "*net48*" | head -n 1)
 xvfb=""
 command -v xvfb-run >/dev/null && xvfb="xvfb-run -a"

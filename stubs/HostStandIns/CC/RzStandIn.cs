@@ -2,8 +2,9 @@
  * Stand-in for the computing centre (RZ) behind the host's communication centre, written for this
  * project. It answers from the store folder of the setting RzStoreDir (default %APPDIR%/RzStore,
  * see stubs/RzStore/README.md): <advisor>/<client>/backup.xml describes a client's backup,
- * <advisor>/<client>/SIHO.dvsdpws is the backup file, <advisor>/<client>/<basis>.txt the reply of
- * any other basis (advisor and client as plain numbers).
+ * <advisor>/<client>/SIHO.dvsdpws is the backup file (or, when it is missing, built from the CSV files
+ * in <advisor>/<client>/Sicherung/), <advisor>/<client>/<basis>.txt the reply of any other basis
+ * (advisor and client as plain numbers).
  *  - SIIN dialog: XML RZDialogelementSicherungErgebnis with one RZSicherungsinformation per client
  *    of the advisor that has a backup.xml (none: an empty root element).
  *  - Executed folder: after a short delay (setting RzAnswerDelayMs) SENT, then every order gets one
@@ -154,9 +155,14 @@ namespace Torderel.CC.StandIn
                                          element.ClientNumber.ToString(CultureInfo.InvariantCulture));
             var isSiho = element.HostProgram == "SIHO";
             var file = Path.Combine(clientDir, isSiho ? "SIHO.dvsdpws" : element.HostProgram + ".txt");
-            if (!File.Exists(file)) return file;
+            // No SIHO.dvsdpws but a Sicherung/ folder of <schema>.<table>.csv beside it: the file is built
+            // from that folder (DBMpro/ShuttleFileBuilder.cs), in memory only.
+            var built = isSiho && !File.Exists(file)
+                ? Torderel.DBMpro.StandIn.ShuttleFileBuilder.TryBuildFromFolder(Path.Combine(clientDir, "Sicherung"))
+                : null;
+            if (built == null && !File.Exists(file)) return file;
 
-            var bytes = File.ReadAllBytes(file);
+            var bytes = built ?? File.ReadAllBytes(file);
             if (isSiho)
             {
                 var header = string.Format(CultureInfo.InvariantCulture, "SIHO{0:D7}{1:D5}{2:D12}",

@@ -3,7 +3,7 @@
  * project. Declares only what 004's ShuttleFile code and 005 call. The result types live in
  * Torderel.DBMpro.Interface.Custom and Torderel.DBMpro.DataService.Interface (see DBMproResults.cs)
  * so that 005's FrmConsultClientSelect.cs, which imports this namespace together with 001's
- * Helpers, keeps an unambiguous Result.
+ * Helpers, keeps an unambiguous Result. The service itself is in DBMService.cs.
  */
 using System;
 using System.Collections.Generic;
@@ -28,27 +28,6 @@ namespace Torderel.DBMpro.Interface
             ExecutionParams executionParams,
             IProgressEventHandler progress,
             IProgress<EstimationWithDiskSpace> estimationProgress);
-    }
-
-    /// <summary>The DBMpro service. The implementation comes later.</summary>
-    public class DBMService : IDBMService
-    {
-        public DBMService()
-        {
-        }
-
-        public IEnumerable<Result> OpenExecuteCloseReadingTransmission(
-            TransmissionDescription transmissionDescription,
-            SecureString password,
-            object target,
-            ICustomDataSvcFactory customDataSvcFactory,
-            bool flag,
-            ExecutionParams executionParams,
-            IProgressEventHandler progress,
-            IProgress<EstimationWithDiskSpace> estimationProgress)
-        {
-            throw new NotImplementedException();
-        }
     }
 
     public class TransmissionDescription

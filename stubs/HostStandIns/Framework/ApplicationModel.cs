@@ -76,6 +76,14 @@ namespace Torderel.Framework.ApplicationModel
             RootWorkItem.Services.Add<IDBMService>(new DBMService());
             RootWorkItem.Services.Add<SecurityManager>(new SecurityManager());
             RootWorkItem.Services.Add<AuthorizationService>(new AuthorizationService(settings));
+            try
+            {
+                SampleDatabases.Provision(settings, connections);
+            }
+            catch (System.Data.SqlClient.SqlException e)
+            {
+                Console.Error.WriteLine("Stand-in: sample databases not created (SQL Server stand-in not reachable?): " + e.Message);
+            }
             // the signed-in user
             Thread.CurrentPrincipal = new TorderelPrincipal(new GenericIdentity(Environment.UserName, "StandIn"));
             Start();
