@@ -3,7 +3,7 @@
 # The SQL Server stand-in is started for the tests and stopped after them.
 set -uo pipefail
 cd "$(dirname "$0")/.."
-export MONO_IOMAP=all
+export MONO_IOMAP=all LANG=de_DE.UTF-8
 
 dotnet build LuG2LODAS.slnx -c Release -nologo -v q || exit 1
 

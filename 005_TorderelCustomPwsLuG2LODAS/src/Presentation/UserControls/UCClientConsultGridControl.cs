@@ -900,6 +900,12 @@ namespace Torderel.Custom.Pws.LuG2LODAS.Presentation.UserControls
     /// </summary>
     private void ctrlDataGridView_CellValidating(object sender, DataGridViewCellValidatingEventArgs e)
     {
+      // EndEdit below raises CellValidating again on Mono's grid; the inner call has nothing to add.
+      if (_bValidating)
+      {
+        return;
+      }
+      _bValidating = true;
       try
       {
         ctrlConsultClientGridView.CurrentCell = ctrlConsultClientGridView.Rows[e.RowIndex].Cells[e.ColumnIndex];
@@ -998,7 +1004,13 @@ namespace Torderel.Custom.Pws.LuG2LODAS.Presentation.UserControls
         // Exceptions are only logged; e.Cancel stays false, so focus can leave the cell.
         LoggingService.Log(LogLevelEnum.Error, "ctrlDataGridView_CellValidating: " + ex.Message);
       }
+      finally
+      {
+        _bValidating = false;
+      }
     }
+
+    private bool _bValidating;
 
     /// <summary>
     /// rowIndex must name an existing row; focus goes to its adviser cell.
