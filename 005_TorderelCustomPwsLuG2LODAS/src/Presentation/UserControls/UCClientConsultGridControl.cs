@@ -742,6 +742,8 @@ namespace Torderel.Custom.Pws.LuG2LODAS.Presentation.UserControls
           }
           i++;
         }
+        // A cell that went into edit mode when the row was added shows the values just set.
+        ctrlConsultClientGridView.RefreshEdit();
         result.OpSucceeded = true;
       }
       catch (Exception ex)
