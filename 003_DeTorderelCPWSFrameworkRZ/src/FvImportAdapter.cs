@@ -31,9 +31,10 @@ namespace De.Torderel.CPWS.Framework.RZ
         private bool _deleteResponseFile = true;
         /// <summary>
         /// The same encoding decrypts the file, turns the text back into bytes and reads those
-        /// bytes in Import, so all three steps use one character mapping.
+        /// bytes in Import, so all three steps use one character mapping. Windows-1252, as DatenRZ
+        /// reads the raw data, so the euro sign put back in GetRawData stays a euro sign (byte 0x80).
         /// </summary>
-        private Encoding _encWin1252 = Encoding.GetEncoding("iso-8859-1");
+        private Encoding _encWin1252 = Encoding.GetEncoding("windows-1252");
 
         public bool DeleteFileAfterImport
         {

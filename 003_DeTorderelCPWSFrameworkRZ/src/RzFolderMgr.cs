@@ -385,12 +385,13 @@ namespace De.Torderel.CPWS.Framework.RZ
 
         public void StopFileSystemWatcher()
         {
-            // Does nothing if no watcher was started. Otherwise it stops events before disposing
-            // the watcher, so no handler call arrives during disposal.
+            // Does nothing if no watcher was started or it was stopped already. Otherwise it stops
+            // events before disposing the watcher, so no handler call arrives during disposal.
             if (this._fsw != null)
             {
                 this._fsw.EnableRaisingEvents = false;
                 this._fsw.Dispose();
+                this._fsw = null;
             }
         }
 

@@ -36,6 +36,24 @@ namespace LuG2LODAS.Tests
             }
         }
 
+        /// <summary>
+        /// LuG2LODAS's start as its Program does it, without the window: settings, logging, the
+        /// work database (created or carried over to this version) opened in Common.AppWorkDb.
+        /// </summary>
+        public void StartLuG2LODAS()
+        {
+            Torderel.Custom.Pws.LuG2LODAS.Common.StartUp();
+            EnsureWorkDb();
+        }
+
+        /// <summary>Program.EnsureWorkDb, the work-database part of the program's start.</summary>
+        public static void EnsureWorkDb()
+        {
+            typeof(Torderel.Custom.Pws.LuG2LODAS.Common).Assembly.GetType("Torderel.Custom.Pws.LuG2LODAS.Program")
+                .GetMethod("EnsureWorkDb", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)
+                .Invoke(null, null);
+        }
+
         /// <summary>The repository's root folder (where the solution file lies).</summary>
         public static string RepoDir
         {
@@ -70,6 +88,8 @@ namespace LuG2LODAS.Tests
 
         public void Dispose()
         {
+            Torderel.Custom.Pws.LuG2LODAS.Common.CloseWorkDb();
+            System.Data.SqlClient.SqlConnection.ClearAllPools();
             try { Directory.Delete(Root, true); } catch (IOException) { }
         }
     }

@@ -16,8 +16,10 @@ namespace Torderel.Custom.Pws.LuG2LODAS.Business.LodasImport
         public LodasImporter(short silentMode)
         {
             // Activator.CreateInstance throws a COMException if the class is not registered on the
-            // machine.
-            _lodasImport = (ILsDatenInterface)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("33DA6333-F5DA-11D4-8A3E-0030050777C7")));
+            // machine. Where the class is built in as a managed type (the stand-in of builds without
+            // COM, such as under Mono), that type is taken instead of the COM class.
+            _lodasImport = (ILsDatenInterface)Activator.CreateInstance(Type.GetType("TORDEREL.InterOp.LsDatenSchnittstelle.LsDatenInterface")
+                ?? Marshal.GetTypeFromCLSID(new Guid("33DA6333-F5DA-11D4-8A3E-0030050777C7")));
             _lodasImport.SetSilentMode(silentMode);
         }
 
@@ -33,7 +35,7 @@ namespace Torderel.Custom.Pws.LuG2LODAS.Business.LodasImport
         {
             // After this call the wrapper is detached, so any further call on this instance
             // throws.
-            Marshal.FinalReleaseComObject(_lodasImport);
+            if (Marshal.IsComObject(_lodasImport)) Marshal.FinalReleaseComObject(_lodasImport);
         }
 
         private string GetLastProtocolTextFromLodasImport()
