@@ -46,11 +46,7 @@ namespace LuG2LODAS.Tests
         /// </summary>
         public MappingTests()
         {
-            Common.StartUp();
-            var created = DBAccess.CreateDatabase(Common.AppDtvConfig, Path.Combine(Common.AppConfigDirectory, "DBSQL", "LuG2LODAS_Schema.xml"),
-                Common.AppDtvConfig.LogDir, Common.WORKDB_NAME);
-            Assert.True(created.OpSucceeded, created.ErrorMessage);
-            Common.OpenWorkDb();
+            _host.StartLuG2LODAS();
             Assert.True(Common.AppWorkDb.ExecuteStmt("INSERT INTO TORDEREL.LuG_tbl_Anwendung_Berater_Mandantenuebernahme " +
                 $"(Beraternummer, Mandantennummer, MandantennummerSpec, Lohnkonto, StatusID) VALUES ({Berater}, {Mandant}, -1, 1, 3)").OpSucceeded);
 
@@ -234,11 +230,7 @@ namespace LuG2LODAS.Tests
 
         public MappingValidationTests()
         {
-            Common.StartUp();
-            var created = DBAccess.CreateDatabase(Common.AppDtvConfig, Path.Combine(Common.AppConfigDirectory, "DBSQL", "LuG2LODAS_Schema.xml"),
-                Common.AppDtvConfig.LogDir, Common.WORKDB_NAME);
-            Assert.True(created.OpSucceeded, created.ErrorMessage);
-            Common.OpenWorkDb();
+            _host.StartLuG2LODAS();
         }
 
         public void Dispose()

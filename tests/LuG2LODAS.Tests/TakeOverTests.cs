@@ -37,14 +37,7 @@ namespace LuG2LODAS.Tests
 
         public StagedSampleClient()
         {
-            Common.StartUp();
-            foreach (var script in new[] { "LuG2LODAS_Schema.xml", "LuG2LODAS_Mapping.xml" })
-            {
-                var created = DBAccess.CreateDatabase(Common.AppDtvConfig, Path.Combine(Common.AppConfigDirectory, "DBSQL", script),
-                    Common.AppDtvConfig.LogDir, Common.WORKDB_NAME);
-                Assert.True(created.OpSucceeded, created.ErrorMessage);
-            }
-            Common.OpenWorkDb();
+            Host.StartLuG2LODAS();
 
             // LuG database of the client from the empty LUG1060 and the sample backup's shuttle file
             Assert.True(Common.DatabaseService.UnzipDatabase(Common.AppDataDirectory, Common.AppConfigDirectory, "1234567", "10001", "1060", null, out var dbDir).OpSucceeded);

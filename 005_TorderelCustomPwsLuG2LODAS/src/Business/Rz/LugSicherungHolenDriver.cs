@@ -320,14 +320,19 @@ namespace Torderel.Custom.Pws.LuG2LODAS.Business.Rz
                     return;
                 var fileSystemWatcher = (FileSystemWatcher)sender;
                 // Only the first event for a registered path does the work, because a watcher can
-                // raise several events for one reply file.
-                if (this._dictionaryData.ContainsKey(fileSystemWatcher.Path) && !this._listFinishedRzFolderManagers.Contains(fileSystemWatcher.Path))
+                // raise several events for one reply file, also on several threads at once: the
+                // check and the mark are one step.
+                lock (this._listFinishedRzFolderManagers)
+                {
+                    if (!this._dictionaryData.ContainsKey(fileSystemWatcher.Path) || this._listFinishedRzFolderManagers.Contains(fileSystemWatcher.Path))
+                        return;
+                    this._listFinishedRzFolderManagers.Add(fileSystemWatcher.Path);
+                }
                 {
                     this._currentState = LugSicherungState.RZAnswerReceived;
                     this.RaiseRzDataInfo(50, null, "", this._currentState);
                     // Stops watching as soon as the first reply file appears.
                     this._rzData.RzFldMgr.StopFileSystemWatcher();
-                    this._listFinishedRzFolderManagers.Add(fileSystemWatcher.Path);
 
                     // Consult Daten löschen wenn Sicherung geholt wurde
                     // Löschen der Consult DB Directories

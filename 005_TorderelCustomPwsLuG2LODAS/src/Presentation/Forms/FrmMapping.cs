@@ -11,7 +11,9 @@
  * the main form re-reads the status and cleans up.
  */
 using System;
+using System.Collections.Generic;
 using System.Data;
+using System.Linq;
 using System.Data.SqlClient;
 using System.Drawing;
 using System.IO;
@@ -19,6 +21,7 @@ using System.Windows.Forms;
 using De.Torderel.CPWS.Framework.Utils.Logging;
 using Torderel.Custom.Pws.LuG2LODAS.Business;
 using Torderel.Custom.Pws.LuG2LODAS.Business.Enums;
+using Torderel.Custom.Pws.LuG2LODAS.Business.LodasImport;
 using Torderel.Custom.Pws.LuG2LODAS.Business.MappingLuGDataToLodasData;
 using Torderel.Custom.Pws.LuG2LODAS.Business.MappingLuGDataToLodasData.TVF;
 using Torderel.Custom.Pws.LuG2LODAS.Business.Xml;
@@ -274,14 +277,96 @@ namespace Torderel.Custom.Pws.LuG2LODAS.Presentation.Forms
         #region private methods
 
         /// <summary>
-        /// ===== Übernahme (issue 8) =====
-        /// The take-over of the validated mapping (conversion, LODAS import file, warnings,
-        /// status 4) goes here.
+        /// The take-over of the validated mapping, in the order the older DataLug shows: the staged
+        /// LuG tables converted into LODAS tables (MappingController), one LODAS import file per
+        /// month written and imported into LODAS (LodasImporter), the warnings collected when the
+        /// wage account is taken over and stored as the client's take-over protocol, the client
+        /// complete (status 4) and its saved mapping removed; then the protocol is shown and the
+        /// dialog closes (the main form removes the client's LuG database).
         /// </summary>
         private void StartTakeOver()
         {
-            MessageBox.Show(this, "Die Übernahme nach LODAS ist noch nicht verfügbar.", "LuG2LODAS - Hinweis",
-                MessageBoxButtons.OK, MessageBoxIcon.Information);
+            Cursor = Cursors.WaitCursor;
+            try
+            {
+                var mappingController = new MappingController(_metaData);
+                List<DataTable> lodasDataTableList = null;
+                var result = mappingController.GetLuGDataTableList(out var luGDataTableList);
+                if (result.OpSucceeded)
+                {
+                    result = mappingController.ConvertLuGDataTablesToLodasDataTables(luGDataTableList, out lodasDataTableList);
+                }
+                if (!result.OpSucceeded)
+                {
+                    throw new Exception("Die Lohn und Gehalt Daten konnten nicht umgesetzt werden.\r\n" + result.ErrorMessage);
+                }
+
+                _metaData.OutputDir = Path.Combine(Common.AppDataDirectory, "LODASImport", $"{_metaData.BeraterLODAS:0000000}_{_metaData.MandantLODAS:00000}");
+                if (Directory.Exists(_metaData.OutputDir))
+                {
+                    Directory.Delete(_metaData.OutputDir, true);
+                }
+                result = new LodasImportFileWriter().WriteLodasImportFiles(lodasDataTableList, _metaData);
+                if (!result.OpSucceeded)
+                {
+                    throw new Exception("Die LODAS Importdateien konnten nicht geschrieben werden.\r\n" + result.ErrorMessage);
+                }
+                using (var lodasImporter = new LodasImporter(1))
+                {
+                    foreach (var importFile in Directory.GetFiles(_metaData.OutputDir, _metaData.OutputFile + "_*.txt").OrderBy(f => f))
+                    {
+                        lodasImporter.ImportFile(importFile);
+                    }
+                }
+
+                var warnings = new Warnings(_metaData);
+                var warningDataTableList = _metaData.ApplyLA ? warnings.GetWarningTableList() : null;
+                var mandantenname = Convert.ToString(ExecuteOnWorkDb("SELECT Mandantenname FROM TORDEREL.LuG_tbl_Anwendung_Berater_Mandantenuebernahme WHERE Beraternummer = @Berater AND Mandantennummer = @Mandant"));
+                result = warningDataTableList != null
+                    ? warnings.WriteWarningFiles(warningDataTableList, mandantenname)
+                    : warnings.WriteEmptyWarningFiles(mandantenname);
+                if (!result.OpSucceeded)
+                {
+                    throw new Exception("Das Prüfprotokoll konnte nicht erstellt werden.\r\n" + result.ErrorMessage);
+                }
+                ExecuteOnWorkDb("DELETE FROM TORDEREL.LuG_tbl_Warnhinweise WHERE Beraternummer = @Berater AND Mandantennummer = @Mandant; " +
+                           "INSERT INTO TORDEREL.LuG_tbl_Warnhinweise (Warnhinweise, Beraternummer, Mandantennummer) VALUES (@Warnhinweise, @Berater, @Mandant)",
+                           result.SuccessMsg);
+
+                _luGToLodasDbRepository.UpdateStatusComplete(_metaData);
+                _templateDataRepository.DeleteFromSpeicherungTemplateTables(_metaData);
+                LoggingService.Log(LogLevelEnum.Info, $"Übernahme nach LODAS abgeschlossen: {_metaData.BeraterLODAS}/{_metaData.MandantLODAS}");
+            }
+            catch (Exception ex)
+            {
+                LoggingService.Log(LogLevelEnum.Error, "FrmMapping.StartTakeOver failed : " + ex.Message);
+                Cursor = Cursors.Default;
+                MessageBox.Show(this, ex.Message, "LuG2LODAS - Fehler", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                return;
+            }
+            Cursor = Cursors.Default;
+
+            using (var frmProtokoll = new FrmDatenuebernahmeprotokoll(_metaData.BeraterLODAS, _metaData.MandantLODAS))
+            {
+                frmProtokoll.ShowDialog(this);
+            }
+            DialogResult = DialogResult.OK;
+            Close();
+        }
+
+        /// <summary>A statement on the work database with the client's numbers (and the protocol text) as parameters.</summary>
+        private object ExecuteOnWorkDb(string sql, string warnhinweise = null)
+        {
+            using (var command = new SqlCommand(sql, Common.AppWorkDb.Connection.Connection))
+            {
+                command.Parameters.AddWithValue("@Berater", _metaData.BeraterLODAS);
+                command.Parameters.AddWithValue("@Mandant", _metaData.MandantLODAS);
+                if (warnhinweise != null)
+                {
+                    command.Parameters.AddWithValue("@Warnhinweise", warnhinweise);
+                }
+                return command.ExecuteScalar();
+            }
         }
 
         /// <summary>
