@@ -195,5 +195,21 @@ namespace LuG2LODAS.Tests
                 Assert.Contains("nicht übernommen", error.Message);
             }
         }
+
+        [Fact]
+        public void TheWarningsOfTheSampleClientListTheChecksItTrips()
+        {
+            var warnings = new Warnings(_client.MetaData);
+
+            var sections = warnings.GetWarningTableList();
+            var html = warnings.WriteWarningFiles(sections, "Bäckerei Müller GmbH").SuccessMsg;
+
+            // cost centre 400 without name, the change of the wage-tax filing period, the
+            // employee registered for "Arbeitnehmer online"
+            Assert.True(sections.Count >= 2);
+            Assert.Contains("Kostenstellenbezeichnung fehlt", html);
+            Assert.Contains("Schmid", html);
+            Assert.Contains("keine Warn- bzw. Hinweismeldungen", warnings.WriteEmptyWarningFiles("Bäckerei Müller GmbH").SuccessMsg);
+        }
     }
 }
