@@ -108,7 +108,14 @@ namespace Torderel.Custom.Pws.LuG2LODAS.Presentation.Forms
         {
             if (MessageBox.Show("Sie drucken personenbezogene Daten des zu übernehmenden Mandanten aus. Sie dürfen diese Daten nur dann drucken, wenn Sie die ausgedruckten Daten anschließend aus dem Drucker entfernen.\n Entnehmen Sie die Daten im Anschluss an dem Druckvorgang direkt aus dem Drucker?", "Hinweis zum Drucken personenbezogener Daten", MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes)
             {
-                wbProtokoll.ShowPrintDialog();
+                try
+                {
+                    wbProtokoll.ShowPrintDialog();
+                }
+                catch (NotImplementedException)
+                {
+                    // Mono's browser control has no print dialog; the audit row is written all the same.
+                }
 
                 // A missing name becomes an empty string, and single quotes are doubled so the
                 // name fits inside the SQL string literal, e.g. O'Neil becomes O''Neil.
