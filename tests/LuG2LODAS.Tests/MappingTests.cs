@@ -50,18 +50,7 @@ namespace LuG2LODAS.Tests
             Assert.True(Common.AppWorkDb.ExecuteStmt("INSERT INTO TORDEREL.LuG_tbl_Anwendung_Berater_Mandantenuebernahme " +
                 $"(Beraternummer, Mandantennummer, MandantennummerSpec, Lohnkonto, StatusID) VALUES ({Berater}, {Mandant}, -1, 1, 3)").OpSucceeded);
 
-            Assert.True(Common.DatabaseService.UnzipDatabase(Common.AppDataDirectory, Common.AppConfigDirectory, Berater.ToString(), Mandant.ToString(), "1060", null, out _).OpSucceeded);
-            _lugMdf = Path.Combine(Common.AppDataDirectory, DbFolder, Constants.DBPath.LuGMDF);
-            var shuttleFile = Path.Combine(_host.Root, "SIHO.dvsdpws");
-            File.WriteAllBytes(shuttleFile, ShuttleFileBuilder.Build(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "RzStore", "1234567", "10001", "Sicherung"),
-                ShuttleFileBuilder.DefaultPassword));
-            using (var lugDb = new DBFunctions(DBAccess.GetConnectionAdmin(_lugMdf, out string _)))
-            {
-                var written = new ShuttleFileDbWriter(Globals.RootWorkItem.Services.Get<IDBMService>(), lugDb.Connection.Connection)
-                    .Write(shuttleFile, "Torderel.Pws.LugW32.Dbm", "Torderel.Pws.LugW32.Dbm.Import.Shuttle").ToList();
-                Assert.All(written, r => Assert.True(r.Success, r.ToString()));
-            }
-            SqlConnection.ClearAllPools();
+            _lugMdf = _host.LoadSampleBackup();
         }
 
         public void Dispose()

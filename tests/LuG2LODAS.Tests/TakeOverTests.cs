@@ -39,17 +39,7 @@ namespace LuG2LODAS.Tests
         {
             Host.StartLuG2LODAS();
 
-            // LuG database of the client from the empty LUG1060 and the sample backup's shuttle file
-            Assert.True(Common.DatabaseService.UnzipDatabase(Common.AppDataDirectory, Common.AppConfigDirectory, "1234567", "10001", "1060", null, out var dbDir).OpSucceeded);
-            var lugMdf = Path.Combine(dbDir.Replace('\\', '/'), Constants.DBPath.LuGMDF);
-            var shuttleFile = Path.Combine(Host.Root, "SIHO.dvsdpws");
-            File.WriteAllBytes(shuttleFile, ShuttleFileBuilder.Build(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "RzStore", "1234567", "10001", "Sicherung"), ShuttleFileBuilder.DefaultPassword));
-            using (var lugDb = new DBFunctions(DBAccess.GetConnectionAdmin(lugMdf, out string _)))
-            {
-                var written = new ShuttleFileDbWriter(Globals.RootWorkItem.Services.Get<IDBMService>(), lugDb.Connection.Connection)
-                    .Write(shuttleFile, "Torderel.Pws.LugW32.Dbm", "Torderel.Pws.LugW32.Dbm.Import.Shuttle").ToList();
-                Assert.All(written, r => Assert.True(r.Success, r.ToString()));
-            }
+            var lugMdf = Host.LoadSampleBackup();
             new LuGTVFDataManager(MetaData, lugMdf).InsertLuGDataToL2LDb();
 
             // LODAS numbers as the mapping dialog's grids store them

@@ -5,6 +5,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using De.Torderel.CPWS.Framework.Utils;
 using Torderel.Framework.ApplicationModel;
 using Torderel.Framework.WorkItemModel;
@@ -52,6 +53,29 @@ namespace LuG2LODAS.Tests
             typeof(Torderel.Custom.Pws.LuG2LODAS.Common).Assembly.GetType("Torderel.Custom.Pws.LuG2LODAS.Program")
                 .GetMethod("EnsureWorkDb", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)
                 .Invoke(null, null);
+        }
+
+        /// <summary>
+        /// The LuG database of sample client 10001 (advisor 1234567) as "Erstbestücken" leaves it:
+        /// the empty LUG1060 unpacked into the client's folder and the sample backup loaded into
+        /// it through DBMpro and 004's data service. Returns the path of its LUG.MDF.
+        /// </summary>
+        public string LoadSampleBackup()
+        {
+            Assert.True(Torderel.Custom.Pws.LuG2LODAS.Common.DatabaseService.UnzipDatabase(Torderel.Custom.Pws.LuG2LODAS.Common.AppDataDirectory,
+                Torderel.Custom.Pws.LuG2LODAS.Common.AppConfigDirectory, "1234567", "10001", "1060", null, out var dbDir).OpSucceeded);
+            var lugMdf = Path.Combine(dbDir.Replace('\\', '/'), "LUG.MDF");
+            var shuttleFile = Path.Combine(Root, "SIHO.dvsdpws");
+            File.WriteAllBytes(shuttleFile, Torderel.DBMpro.StandIn.ShuttleFileBuilder.Build(
+                Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "RzStore", "1234567", "10001", "Sicherung"), Torderel.DBMpro.StandIn.ShuttleFileBuilder.DefaultPassword));
+            using (var lugDb = new De.Torderel.CPWS.Framework.Utils.DB.DBFunctions(De.Torderel.CPWS.Framework.Utils.DB.DBAccess.GetConnectionAdmin(lugMdf, out string _)))
+            {
+                var written = new LugSicherungLib.ShuttleFile.ShuttleFileDbWriter(Globals.RootWorkItem.Services.Get<Torderel.DBMpro.Interface.IDBMService>(), lugDb.Connection.Connection)
+                    .Write(shuttleFile, "Torderel.Pws.LugW32.Dbm", "Torderel.Pws.LugW32.Dbm.Import.Shuttle").ToList();
+                Assert.All(written, r => Assert.True(r.Success, r.ToString()));
+            }
+            System.Data.SqlClient.SqlConnection.ClearAllPools();
+            return lugMdf;
         }
 
         /// <summary>The repository's root folder (where the solution file lies).</summary>
