@@ -238,10 +238,6 @@ namespace Torderel.Custom.Pws.LuG2LODAS.Presentation.Forms
         }
 
         /// <summary>
-        /// A value that is not a number (e.g. pasted text or a number too large) is refused in
-        /// the cell instead of raising the grid's error dialog.
-        /// </summary>
-        /// <summary>
         /// An emptied LODAS cell becomes DBNull (Mono's grid would otherwise fail to parse "").
         /// </summary>
         private static void Grid_CellParsing(object sender, DataGridViewCellParsingEventArgs e)
@@ -253,6 +249,10 @@ namespace Torderel.Custom.Pws.LuG2LODAS.Presentation.Forms
             }
         }
 
+        /// <summary>
+        /// A value that is not a number (e.g. pasted text or a number too large) is refused in
+        /// the cell instead of raising the grid's error dialog.
+        /// </summary>
         private void Grid_DataError(object sender, DataGridViewDataErrorEventArgs e)
         {
             e.ThrowException = false;
