@@ -162,8 +162,7 @@ namespace Torderel.Framework.Security.Authorization
             {
                 return info;
             }
-            info.DefaultAuthorizationState = Allows(new XElement("x", new XAttribute("State", (string)policies.Attribute("Default") ?? "Deny")))
-                ? AuthorizationState.Allow : AuthorizationState.Deny;
+            info.DefaultAuthorizationState = (string)policies.Attribute("Default") == "Allow" ? AuthorizationState.Allow : AuthorizationState.Deny;
             foreach (var e in policies.Elements("Entry"))
             {
                 info.AuthorizationEntryCollection.Add(new AuthorizationEntry

@@ -328,26 +328,24 @@ namespace Torderel.Custom.Pws.LuG2LODAS.Business.Rz
                         return;
                     this._listFinishedRzFolderManagers.Add(fileSystemWatcher.Path);
                 }
+                this._currentState = LugSicherungState.RZAnswerReceived;
+                this.RaiseRzDataInfo(50, null, "", this._currentState);
+                // Stops watching as soon as the first reply file appears.
+                this._rzData.RzFldMgr.StopFileSystemWatcher();
+
+                // Consult Daten löschen wenn Sicherung geholt wurde
+                // Löschen der Consult DB Directories
+                foreach (var rzOrder in _rzData.RzFldMgr.CurrentRzFolder.Orders.Values)
                 {
-                    this._currentState = LugSicherungState.RZAnswerReceived;
-                    this.RaiseRzDataInfo(50, null, "", this._currentState);
-                    // Stops watching as soon as the first reply file appears.
-                    this._rzData.RzFldMgr.StopFileSystemWatcher();
-
-                    // Consult Daten löschen wenn Sicherung geholt wurde
-                    // Löschen der Consult DB Directories
-                    foreach (var rzOrder in _rzData.RzFldMgr.CurrentRzFolder.Orders.Values)
-                    {
-                        // Int32.Parse throws for non-numeric values, which ends in the wrapped
-                        // exception below.
-                        var berater = Int32.Parse(_berater);
-                        var mandant = Int32.Parse(_mandant);
-                        Common.DatabaseService.DeleteConsultClientDirectory(berater, mandant);
-                    }
-
-                    this._currentState = LugSicherungState.Completed;
-                    this.RaiseRzDataInfo(52, null, "", this._currentState);
+                    // Int32.Parse throws for non-numeric values, which ends in the wrapped
+                    // exception below.
+                    var berater = Int32.Parse(_berater);
+                    var mandant = Int32.Parse(_mandant);
+                    Common.DatabaseService.DeleteConsultClientDirectory(berater, mandant);
                 }
+
+                this._currentState = LugSicherungState.Completed;
+                this.RaiseRzDataInfo(52, null, "", this._currentState);
             }
             catch (Exception ex)
             {
