@@ -127,6 +127,21 @@ namespace LuG2LODAS.Tests
         }
 
         [Fact]
+        public void ClosingGivesTheLodasNumberToRowsStoredByTheRzStatusAndStoresNoOtherRow()
+        {
+            RzStatusAbrufen(10001);
+            var stored = Row(10001);
+            stored.MandantLODASSpec = 20001;
+
+            // the closing handler's template for each grid row; 10002 was entered but never sent
+            Execute("update_Anwendung_Berater_Mandantenuebernahme_MandantennummerSpec", stored);
+            Execute("update_Anwendung_Berater_Mandantenuebernahme_MandantennummerSpec", Row(10002));
+
+            Assert.Equal(new[] { "10001" }, Common.AppWorkDb.GetResultColumn("SELECT Mandantennummer FROM TORDEREL.LuG_tbl_Anwendung_Berater_Mandantenuebernahme"));
+            Assert.Equal(new[] { "20001" }, Common.AppWorkDb.GetResultColumn("SELECT MandantennummerSpec FROM TORDEREL.LuG_tbl_Anwendung_Berater_Mandantenuebernahme"));
+        }
+
+        [Fact]
         public void TheFetchStoresTheBackupThroughFvAndEndsSuccessful()
         {
             RzStatusAbrufen(10001);

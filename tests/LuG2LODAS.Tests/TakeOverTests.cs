@@ -154,8 +154,9 @@ namespace LuG2LODAS.Tests
             var mitarbeiter = lines.Single(l => l.Contains(";u_lod_psd_mitarbeiter;"));
             Assert.EndsWith(";u_lod_psd_mitarbeiter;pnr#psd;nachname;vorname;geburtsdatum;geschlecht;strasse;hausnummer;plz;ort;staatsangehoerigkeit;eintritt;austritt;resturlaub;", mitarbeiter);
             var id = mitarbeiter.Split(';')[0];
-            // decimals as ChangeDotKomma(.., true) leaves them: with a dot
-            Assert.Equal(id + ";1001;'Schmid';'Anna';14.03.1985;'W';'Am Brixener Hof';'3';'93047';'Regensburg';'000';01.04.2015;;6.50;", lines.Single(l => l.StartsWith(id + ";1001;")));
+            // decimals with the comma that the header declares
+            Assert.Contains("Zahlenkomma=,", lines);
+            Assert.Equal(id + ";1001;'Schmid';'Anna';14.03.1985;'W';'Am Brixener Hof';'3';'93047';'Regensburg';'000';01.04.2015;;6,50;", lines.Single(l => l.StartsWith(id + ";1001;")));
             var sv = lines.Single(l => l.Contains(";u_lod_psd_sozialversicherung;")).Split(';');
             Assert.Contains(lines, l => l.StartsWith(sv[0] + ";1001;") && l.EndsWith(";11;"));
             // a month's file holds the month's wage account rows only

@@ -17,7 +17,7 @@
  *   XML (namespace http://xml.torderel.de/pws/lug/dbm) naming schema and table as the "Productive"
  *   entity and ExportedRows = the CSV's records after the header line.
  * CSV files are named <schema>.<table>.csv, taken in ordinal order of their names; the dialect is the
- * one of design.md / 004's DataReader2StreamBase (UTF-8, ';', first line the column names).
+ * one of 004's DataReader2StreamBase, described in stubs/RzStore/README.md.
  */
 using System;
 using System.IO;

@@ -371,9 +371,9 @@ namespace Torderel.Custom.Pws.LuG2LODAS.Business.LodasImport
                     rowValue = rowDataValue + ";";
                     break;
                 case "System.Decimal":
-                    // The header declares a comma as decimal mark. Decimal text passes through
-                    // HelperRoutines.ChangeDotKomma before the separator is added.
-                    rowValue = HelperRoutines.ChangeDotKomma(rowDataValue.ToString(), true) + ";";
+                    // The header declares a comma as decimal mark; HelperRoutines.ChangeDotKomma
+                    // turns a dot of the decimal text into that comma, e.g. 6.50 becomes 6,50.
+                    rowValue = HelperRoutines.ChangeDotKomma(rowDataValue.ToString(), false) + ";";
                     break;
                 case "System.DateTime":
                     // This matches the TT.MM.JJJJ date format declared in the header; the time

@@ -1860,7 +1860,16 @@ namespace Torderel.Custom.Pws.LuG2LODAS.Presentation.Forms
         /// <param name="e">enthält keine Ereignisdaten</param>
         private void ImpressumToolStripMenuItem_Click(object sender, EventArgs e)
         {
-            Process.Start("http://www.vendor.example/impressum-os-eg");
+            const string url = "http://www.vendor.example/impressum-os-eg";
+            try
+            {
+                Process.Start(url);
+            }
+            catch (Win32Exception)
+            {
+                // Mono (since 6.6) refuses a web address here; xdg-open hands it to the default browser.
+                Process.Start("xdg-open", url);
+            }
         }
 
 
