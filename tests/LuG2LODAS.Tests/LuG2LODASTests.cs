@@ -10,7 +10,6 @@ using System.Threading;
 using De.Torderel.CPWS.Framework.Utils;
 using De.Torderel.CPWS.Framework.Utils.DB;
 using LugSicherungLib;
-using LugSicherungLib.LowLevelDialog;
 using LugSicherungLib.ShuttleFile;
 using LugSicherungLib.SIIN;
 using Torderel.Custom.Pws.LuG2LODAS;
@@ -69,12 +68,7 @@ namespace LuG2LODAS.Tests
             {
                 Execute("insert_Anwendung_Berater_Mandantenuebernahme", Row(mandant).CopyMetaDataObject(true));
             }
-            var driver = new LugSicherungInfoDialogDriver(Globals.RootWorkItem, new DialogParams
-            {
-                ClientAppDescriptor = new ClientAppDescriptor { AppName = "LuG2LODAS", AppVersion = Common.AppVersion, ComponentId = "P0000130" },
-                HostProgramDescriptor = new HostProgramDescriptor { GateName = "LONE", GateVersion = "0100A", HostProgram = "SIIN" },
-                OrderDescriptor = new OrderDescriptor { BeraterNr = 1234567, CommandCodeString = "I10.F.I13.PAK00465.I30.LOCN.", TechnicalDescription = new byte[0] }
-            });
+            var driver = new LugSicherungInfoDialogDriver(Globals.RootWorkItem, RzTests.SiinParams(1234567));
             var result = LugSicherungInfoResultXmlDeserializer.Deserialize(driver.FetchSicherungsInformation());
             repository.DeleteExistingOBs();
             foreach (var data in result.LugSicherungInfoDataCollection)

@@ -19,11 +19,11 @@ namespace LuG2LODAS.Tests
         }
 
         /// <summary>The dialog parameters as the main form builds them for "RZ Status abrufen".</summary>
-        private static DialogParams SiinParams(int berater)
+        internal static DialogParams SiinParams(int berater)
         {
             return new DialogParams
             {
-                ClientAppDescriptor = new ClientAppDescriptor { AppName = "LuG2LODAS", AppVersion = "1.0", ComponentId = "P0000130" },
+                ClientAppDescriptor = new ClientAppDescriptor { AppName = "LuG2LODAS", AppVersion = Torderel.Custom.Pws.LuG2LODAS.Common.AppVersion, ComponentId = "P0000130" },
                 HostProgramDescriptor = new HostProgramDescriptor { GateName = "LONE", GateVersion = "0100A", HostProgram = "SIIN" },
                 OrderDescriptor = new OrderDescriptor { BeraterNr = berater, CommandCodeString = "I10.F.I13.PAK00465.I30.LOCN.", TechnicalDescription = new byte[0] }
             };

@@ -182,35 +182,21 @@ namespace Torderel.Custom.Pws.LuG2LODAS.Presentation.Forms
 
         private void ButtonSpeichern_Click(object sender, EventArgs e)
         {
-            Cursor = Cursors.WaitCursor;
-            var errorMessage = SaveMapping();
-            Cursor = Cursors.Default;
-            if (errorMessage != string.Empty)
+            if (SaveMappingShowingErrors())
             {
-                MessageBox.Show(this, "Die Zuordnung konnte nicht gespeichert werden.\r\n" + errorMessage, "LuG2LODAS - Fehler", MessageBoxButtons.OK, MessageBoxIcon.Error);
-                return;
+                MessageBox.Show(this, "Die Zuordnung wurde gespeichert.", "LuG2LODAS - Hinweis", MessageBoxButtons.OK, MessageBoxIcon.Information);
             }
-            MessageBox.Show(this, "Die Zuordnung wurde gespeichert.", "LuG2LODAS - Hinweis", MessageBoxButtons.OK, MessageBoxIcon.Information);
         }
 
         /// <summary>
         /// Saves first, so that the checks across two tables see the numbers of the grids, then
-        /// validates: errors stop, warnings ask. Only then StartTakeOver.
+        /// validates: errors stop, warnings ask. Only then StartTakeOver. (After a failed LODAS
+        /// check the button is disabled.)
         /// </summary>
         private void ButtonUebernahme_Click(object sender, EventArgs e)
         {
-            if (_lodasError != null)
+            if (!SaveMappingShowingErrors())
             {
-                MessageBox.Show(this, _lodasError, "LuG2LODAS - Hinweis", MessageBoxButtons.OK, MessageBoxIcon.Warning);
-                return;
-            }
-
-            Cursor = Cursors.WaitCursor;
-            var saveError = SaveMapping();
-            Cursor = Cursors.Default;
-            if (saveError != string.Empty)
-            {
-                MessageBox.Show(this, "Die Zuordnung konnte nicht gespeichert werden.\r\n" + saveError, "LuG2LODAS - Fehler", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 return;
             }
 
@@ -495,6 +481,22 @@ namespace Torderel.Custom.Pws.LuG2LODAS.Presentation.Forms
                     : TagLoadDefaults(MappingTables[i]);
                 _grids[i].DataSource = _templateDataRepository.LoadTemplateDataTable(_adapters[i], tag, _metaData);
             }
+        }
+
+        /// <summary>
+        /// SaveMapping under the wait cursor; a failure is shown. False when it failed.
+        /// </summary>
+        private bool SaveMappingShowingErrors()
+        {
+            Cursor = Cursors.WaitCursor;
+            var errorMessage = SaveMapping();
+            Cursor = Cursors.Default;
+            if (errorMessage == string.Empty)
+            {
+                return true;
+            }
+            MessageBox.Show(this, "Die Zuordnung konnte nicht gespeichert werden.\r\n" + errorMessage, "LuG2LODAS - Fehler", MessageBoxButtons.OK, MessageBoxIcon.Error);
+            return false;
         }
 
         /// <summary>
