@@ -549,6 +549,7 @@ namespace De.Torderel.CPWS.Framework.Utils.DB
                     // After both loops a brand-new wrapper is built and opened even when no script
                     // ran, so an instance with upgrading enabled always ends on a fresh
                     // connection.
+                    _con.Dispose();
                     _con = DBAccess.GetConnectionStandardUser(
                         Path.Combine(configWrapper.CurrentActiveDataDir, strDBFile), strKey);
                     result = OpenConnection();
@@ -789,6 +790,7 @@ namespace De.Torderel.CPWS.Framework.Utils.DB
 
                     // A final new wrapper is opened even when nothing ran, matching the string-key
                     // constructor.
+                    _con.Dispose();
                     _con = DBAccess.GetConnectionStandardUser(
                         Path.Combine(configWrapper.CurrentActiveDataDir, strDBFile), strKey);
                     result = OpenConnection();
@@ -1685,29 +1687,35 @@ namespace De.Torderel.CPWS.Framework.Utils.DB
             // forward in chunks by offset. Example: a 2500-character value comes in as 1024, 1024
             // and 452 characters, with the offset moving 0, 1024, 2048 and 2500, and the next call
             // returning 0 ends the inner loop.
-            while (drResult.Read())
+            try
             {
-                long iCharsRead;
-
-                // GetChars copies at most the buffer length starting at sqlIdx and returns how
-                // many characters it really copied.
-                while ((iCharsRead = drResult.GetChars(iColIndex, sqlIdx, cBlob, 0, cBlob.Length)) > 0)
+                while (drResult.Read())
                 {
-                    // Update the position in the source array to begin reading from
-                    sqlIdx += iCharsRead;
+                    long iCharsRead;
+                    sqlIdx = 0;
 
-                    // Convert to string type and append
-                    for (var i = 0; i < iCharsRead; i++)
+                    // GetChars copies at most the buffer length starting at sqlIdx and returns how
+                    // many characters it really copied.
+                    while ((iCharsRead = drResult.GetChars(iColIndex, sqlIdx, cBlob, 0, cBlob.Length)) > 0)
                     {
-                        // Only the characters read in this chunk are appended; the tail of the
-                        // buffer may still hold characters from the previous chunk.
-                        sbResult.Append(cBlob[i]);
+                        // Update the position in the source array to begin reading from
+                        sqlIdx += iCharsRead;
+
+                        // Convert to string type and append
+                        for (var i = 0; i < iCharsRead; i++)
+                        {
+                            // Only the characters read in this chunk are appended; the tail of the
+                            // buffer may still hold characters from the previous chunk.
+                            sbResult.Append(cBlob[i]);
+                        }
                     }
                 }
             }
-
-            // Always close the reader when done with it
-            drResult.Close();
+            finally
+            {
+                // Always close the reader when done with it
+                drResult.Close();
+            }
 
             // A result without rows gives an empty string.
             return sbResult.ToString();
@@ -2303,9 +2311,9 @@ namespace De.Torderel.CPWS.Framework.Utils.DB
                 // The three given statements replace the adapter's commands, so Update sends each
                 // modified, added or deleted row through the matching one; no command builder is
                 // involved.
-                daAdapter.UpdateCommand = new SqlCommand(strUpdate);
-                daAdapter.InsertCommand = new SqlCommand(strInsert);
-                daAdapter.DeleteCommand = new SqlCommand(strDelete);
+                daAdapter.UpdateCommand = new SqlCommand(strUpdate, _con.Connection);
+                daAdapter.InsertCommand = new SqlCommand(strInsert, _con.Connection);
+                daAdapter.DeleteCommand = new SqlCommand(strDelete, _con.Connection);
 
                 daAdapter.Update(dsData, strDataTable);
                 result.OpSucceeded = true;
@@ -3191,7 +3199,7 @@ namespace De.Torderel.CPWS.Framework.Utils.DB
             Result result = new Result(false, string.Empty);
 
             // Only the presence of these column names is tested, not their types or any rows;
-            // every one of them, including Ausdruck, has to be present for success.
+            // every one of them, including Expression, has to be present for success.
             if (dtSchema.Columns.Contains("ColumnName")
                 && dtSchema.Columns.Contains("ColumnOrdinal")
                 && dtSchema.Columns.Contains("ColumnSize")
@@ -3213,7 +3221,7 @@ namespace De.Torderel.CPWS.Framework.Utils.DB
                 && dtSchema.Columns.Contains("AutoIncrementSeed")
                 && dtSchema.Columns.Contains("AutoIncrementStep")
                 && dtSchema.Columns.Contains("DefaultValue")
-                && dtSchema.Columns.Contains("Ausdruck")
+                && dtSchema.Columns.Contains("Expression")
                 && dtSchema.Columns.Contains("ColumnMapping")
                 && dtSchema.Columns.Contains("BaseTableNamespace")
                 && dtSchema.Columns.Contains("BaseColumnNamespace"))
