@@ -119,13 +119,15 @@ namespace LuG2LODAS.Tests
             var table = new DataTable();
             table.Columns.Add("Nr", typeof(int));
             table.Columns.Add("Name", typeof(string));
+            table.Columns.Add("Umsatz", typeof(decimal));
 
             var sql = DBSQLStatements.GetCreateTableSQL("Kunde", table, new[] { 0 });
 
             Assert.StartsWith("CREATE TABLE ", sql);
-            Assert.Contains("Nr ", sql);
-            Assert.Contains("Name ", sql);
-            Assert.Contains("PRIMARY KEY CLUSTERED (Nr)", sql);
+            Assert.Contains("[Nr] ", sql);
+            Assert.Contains("[Name] ", sql);
+            Assert.Contains("[Umsatz] DECIMAL(18,2)", sql);
+            Assert.Contains("PRIMARY KEY CLUSTERED ([Nr])", sql);
         }
 
         [Fact]

@@ -92,7 +92,7 @@ namespace De.Torderel.CPWS.Framework.Utils.DB
                 strCTStatement += " CONSTRAINT [PK_" + strTableName + "] PRIMARY KEY CLUSTERED (";
                 foreach (DataColumn dcPKColumn in dtTable.PrimaryKey)
                 {
-                    strCTStatement += "[" + dcPKColumn.ColumnName + "],";
+                    strCTStatement += "[" + HelperRoutines.EnsurePrefix(strColPrefix, dcPKColumn.ColumnName) + "],";
                 }
                 strCTStatement = strCTStatement.TrimEnd(',') + ")" + Environment.NewLine;
             }
@@ -176,7 +176,7 @@ namespace De.Torderel.CPWS.Framework.Utils.DB
                 strCTStatement += " CONSTRAINT [PK_" + strTableName + "] PRIMARY KEY CLUSTERED (";
                 foreach (DataColumn dcPKColumn in dtTable.PrimaryKey)
                 {
-                    strCTStatement += "[" + dcPKColumn.ColumnName + "],";
+                    strCTStatement += "[" + HelperRoutines.EnsurePrefix(strColPrefix, dcPKColumn.ColumnName) + "],";
                 }
                 strCTStatement = strCTStatement.TrimEnd(',') + ")" + Environment.NewLine;
             }
@@ -222,8 +222,12 @@ namespace De.Torderel.CPWS.Framework.Utils.DB
 
                 if (addColumn)
                 {
-                    strCTStatement += drColumn["ColumnName"].ToString() + " ";
+                    strCTStatement += "[" + drColumn["ColumnName"].ToString() + "] ";
                     strCTStatement += GetSQLType(drColumn);
+                }
+                else
+                {
+                    continue;
                 }
 
 
@@ -241,6 +245,10 @@ namespace De.Torderel.CPWS.Framework.Utils.DB
                         }
                     }
                 }
+                else if (dtSchemaTable.Columns.Contains("IsKey"))
+                {
+                    key = (bool)drColumn["IsKey"];
+                }
 
                 if (key == false)
                 {
@@ -255,21 +263,21 @@ namespace De.Torderel.CPWS.Framework.Utils.DB
 
 
             // also create primary keys
-            string strPK = " CONSTRAINT PK_" + strTableName + " PRIMARY KEY CLUSTERED (";
+            string strPK = " CONSTRAINT [PK_" + strTableName + "] PRIMARY KEY CLUSTERED (";
 
             // user-defined primary keys
             if (boolPrimaryKeys)
             {
                 foreach (int i in primaryKeys)
                 {
-                    strPK += dtSchemaTable.Rows[i]["ColumnName"].ToString() + ", ";
+                    strPK += "[" + dtSchemaTable.Rows[i]["ColumnName"].ToString() + "], ";
                 }
             }
             // schema based primary keys
             else
             {
                 // add primary keys
-                string strKeys = string.Join(", ", GetPrimaryKeys(dtSchemaTable));
+                string strKeys = string.Join(", ", GetPrimaryKeys(dtSchemaTable).Select(k => "[" + k + "]"));
                 strPK += strKeys;
                 boolPrimaryKeys = strKeys.Length > 0;
             }
@@ -323,8 +331,12 @@ namespace De.Torderel.CPWS.Framework.Utils.DB
 
                 if (addColumn)
                 {
-                    strCTStatement += HelperRoutines.EnsurePrefix(strColPrefix, drColumn["ColumnName"].ToString()) + " ";
+                    strCTStatement += "[" + HelperRoutines.EnsurePrefix(strColPrefix, drColumn["ColumnName"].ToString()) + "] ";
                     strCTStatement += GetSQLType(drColumn);
+                }
+                else
+                {
+                    continue;
                 }
 
                 bool key = false;
@@ -340,6 +352,10 @@ namespace De.Torderel.CPWS.Framework.Utils.DB
                         }
                     }
                 }
+                else if (dtSchemaTable.Columns.Contains("IsKey"))
+                {
+                    key = (bool)drColumn["IsKey"];
+                }
 
                 if (key == false)
                 {
@@ -353,21 +369,21 @@ namespace De.Torderel.CPWS.Framework.Utils.DB
             strCTStatement = strCTStatement.TrimEnd(',', '\n');
 
             // also create primary keys
-            string strPK = " CONSTRAINT PK_" + strTableName + " PRIMARY KEY CLUSTERED (";
+            string strPK = " CONSTRAINT [PK_" + strTableName + "] PRIMARY KEY CLUSTERED (";
 
             // user-defined primary keys
             if (boolPrimaryKeys)
             {
                 foreach (int i in primaryKeys)
                 {
-                    strPK += dtSchemaTable.Rows[i]["ColumnName"].ToString() + ", ";
+                    strPK += "[" + HelperRoutines.EnsurePrefix(strColPrefix, dtSchemaTable.Rows[i]["ColumnName"].ToString()) + "], ";
                 }
             }
             // schema based primary keys
             else
             {
                 // add primary keys
-                string strKeys = string.Join(", ", GetPrimaryKeys(dtSchemaTable));
+                string strKeys = string.Join(", ", GetPrimaryKeys(dtSchemaTable).Select(k => "[" + HelperRoutines.EnsurePrefix(strColPrefix, k) + "]"));
                 strPK += strKeys;
                 boolPrimaryKeys = strKeys.Length > 0;
             }
@@ -418,8 +434,12 @@ namespace De.Torderel.CPWS.Framework.Utils.DB
 
                 if (addColumn)
                 {
-                    strCTStatement += drColumn["ColumnName"].ToString() + " ";
+                    strCTStatement += "[" + drColumn["ColumnName"].ToString() + "] ";
                     strCTStatement += GetSQLType(drColumn);
+                }
+                else
+                {
+                    continue;
                 }
 
                 bool key = false;
@@ -435,6 +455,10 @@ namespace De.Torderel.CPWS.Framework.Utils.DB
                         }
                     }
                 }
+                else if (dtSchemaTable.Columns.Contains("IsKey"))
+                {
+                    key = (bool)drColumn["IsKey"];
+                }
 
                 if (key == false)
                 {
@@ -448,21 +472,21 @@ namespace De.Torderel.CPWS.Framework.Utils.DB
             strCTStatement = strCTStatement.TrimEnd(',', '\n');
 
             // also create primary keys
-            string strPK = " CONSTRAINT PK_" + strTableName + " PRIMARY KEY CLUSTERED (";
+            string strPK = " CONSTRAINT [PK_" + strTableName + "] PRIMARY KEY CLUSTERED (";
 
             // user-defined primary keys
             if (boolPrimaryKeys)
             {
                 foreach (int i in primaryKeys)
                 {
-                    strPK += dtSchemaTable.Rows[i]["ColumnName"].ToString() + ", ";
+                    strPK += "[" + dtSchemaTable.Rows[i]["ColumnName"].ToString() + "], ";
                 }
             }
             // schema based primary keys
             else
             {
                 // add primary keys
-                string strKeys = string.Join(", ", GetPrimaryKeys(dtSchemaTable));
+                string strKeys = string.Join(", ", GetPrimaryKeys(dtSchemaTable).Select(k => "[" + k + "]"));
                 strPK += strKeys;
                 boolPrimaryKeys = strKeys.Length > 0;
             }
@@ -513,7 +537,7 @@ namespace De.Torderel.CPWS.Framework.Utils.DB
 
                 if (addColumn)
                 {
-                    strCTStatement += HelperRoutines.EnsurePrefix(strColPrefix, drColumn["ColumnName"].ToString()) + " ";
+                    strCTStatement += "[" + HelperRoutines.EnsurePrefix(strColPrefix, drColumn["ColumnName"].ToString()) + "] ";
                     strCTStatement += GetSQLType(drColumn);
 
                     bool key = false;
@@ -529,6 +553,10 @@ namespace De.Torderel.CPWS.Framework.Utils.DB
                             }
                         }
                     }
+                    else if (dtSchemaTable.Columns.Contains("IsKey"))
+                    {
+                        key = (bool)drColumn["IsKey"];
+                    }
 
                     if (key == false)
                     {
@@ -543,21 +571,21 @@ namespace De.Torderel.CPWS.Framework.Utils.DB
             strCTStatement = strCTStatement.TrimEnd(',', '\n');
 
             // also create primary keys
-            string strPK = " CONSTRAINT PK_" + strTableName + " PRIMARY KEY CLUSTERED (";
+            string strPK = " CONSTRAINT [PK_" + strTableName + "] PRIMARY KEY CLUSTERED (";
 
             // user-defined primary keys
             if (boolPrimaryKeys)
             {
                 foreach (int i in primaryKeys)
                 {
-                    strPK += dtSchemaTable.Rows[i]["ColumnName"].ToString() + ", ";
+                    strPK += "[" + HelperRoutines.EnsurePrefix(strColPrefix, dtSchemaTable.Rows[i]["ColumnName"].ToString()) + "], ";
                 }
             }
             // schema based primary keys
             else
             {
                 // add primary keys
-                string strKeys = string.Join(", ", GetPrimaryKeys(dtSchemaTable));
+                string strKeys = string.Join(", ", GetPrimaryKeys(dtSchemaTable).Select(k => "[" + HelperRoutines.EnsurePrefix(strColPrefix, k) + "]"));
                 strPK += strKeys;
                 boolPrimaryKeys = strKeys.Length > 0;
             }
@@ -666,7 +694,7 @@ namespace De.Torderel.CPWS.Framework.Utils.DB
                 strCTStatement += " CONSTRAINT [PK_" + strTableName + "] PRIMARY KEY CLUSTERED (";
                 foreach (DataColumn dcPKColumn in dtTable.PrimaryKey)
                 {
-                    strCTStatement += "[" + dcPKColumn.ColumnName + "],";
+                    strCTStatement += "[" + HelperRoutines.EnsurePrefix(strColPrefix, dcPKColumn.ColumnName) + "],";
                 }
                 strCTStatement = strCTStatement.TrimEnd(',') + ")" + Environment.NewLine;
             }
@@ -762,7 +790,7 @@ namespace De.Torderel.CPWS.Framework.Utils.DB
                 strCTStatement += " CONSTRAINT [PK_" + strTableName + "] PRIMARY KEY CLUSTERED (";
                 foreach (DataColumn dcPKColumn in dtTable.PrimaryKey)
                 {
-                    strCTStatement += "[" + dcPKColumn.ColumnName + "],";
+                    strCTStatement += "[" + HelperRoutines.EnsurePrefix(strColPrefix, dcPKColumn.ColumnName) + "],";
                 }
                 strCTStatement = strCTStatement.TrimEnd(',') + ")" + Environment.NewLine;
             }
@@ -862,7 +890,7 @@ namespace De.Torderel.CPWS.Framework.Utils.DB
             {
                 foreach (DataColumn dcPKColumn in dtTable.PrimaryKey)
                 {
-                    strCTStatement += "[" + dcPKColumn.ColumnName + "],";
+                    strCTStatement += "[" + HelperRoutines.EnsurePrefix(strColPrefix, dcPKColumn.ColumnName) + "],";
                 }
             }
             strCTStatement = strCTStatement.TrimEnd(',') + ")";
@@ -957,7 +985,7 @@ namespace De.Torderel.CPWS.Framework.Utils.DB
             {
                 foreach (DataColumn dcPKColumn in dtTable.PrimaryKey)
                 {
-                    strCTStatement += "[" + dcPKColumn.ColumnName + "],";
+                    strCTStatement += "[" + HelperRoutines.EnsurePrefix(strColPrefix, dcPKColumn.ColumnName) + "],";
                 }
             }
             strCTStatement = strCTStatement.TrimEnd(',') + ")";
@@ -1005,8 +1033,12 @@ namespace De.Torderel.CPWS.Framework.Utils.DB
 
                 if (addColumn)
                 {
-                    strCTStatement += drColumn["ColumnName"].ToString() + " ";
+                    strCTStatement += "[" + drColumn["ColumnName"].ToString() + "] ";
                     strCTStatement += GetSQLType(drColumn);
+                }
+                else
+                {
+                    continue;
                 }
 
                 bool key = false;
@@ -1022,6 +1054,10 @@ namespace De.Torderel.CPWS.Framework.Utils.DB
                         }
                     }
                 }
+                else if (dtSchemaTable.Columns.Contains("IsKey"))
+                {
+                    key = (bool)drColumn["IsKey"];
+                }
 
                 if (key == false)
                 {
@@ -1036,7 +1072,7 @@ namespace De.Torderel.CPWS.Framework.Utils.DB
 
 
             // also create primary keys
-            strCTStatement += " CONSTRAINT PK_" + strTableName + " PRIMARY KEY CLUSTERED (";
+            strCTStatement += " CONSTRAINT [PK_" + strTableName + "] PRIMARY KEY CLUSTERED (";
             strCTStatement += "[_ID],";
 
             // user-defined primary keys
@@ -1051,7 +1087,7 @@ namespace De.Torderel.CPWS.Framework.Utils.DB
             else
             {
                 // add primary keys
-                string strKeys = string.Join(", ", GetPrimaryKeys(dtSchemaTable));
+                string strKeys = string.Join(", ", GetPrimaryKeys(dtSchemaTable).Select(k => "[" + k + "]"));
                 strCTStatement += strKeys;
                 boolPrimaryKeys = strKeys.Length > 0;
             }
@@ -1101,8 +1137,12 @@ namespace De.Torderel.CPWS.Framework.Utils.DB
 
                 if (addColumn)
                 {
-                    strCTStatement += HelperRoutines.EnsurePrefix(strColPrefix, drColumn["ColumnName"].ToString()) + " ";
+                    strCTStatement += "[" + HelperRoutines.EnsurePrefix(strColPrefix, drColumn["ColumnName"].ToString()) + "] ";
                     strCTStatement += GetSQLType(drColumn);
+                }
+                else
+                {
+                    continue;
                 }
 
                 bool key = false;
@@ -1118,6 +1158,10 @@ namespace De.Torderel.CPWS.Framework.Utils.DB
                         }
                     }
                 }
+                else if (dtSchemaTable.Columns.Contains("IsKey"))
+                {
+                    key = (bool)drColumn["IsKey"];
+                }
 
                 if (key == false)
                 {
@@ -1132,7 +1176,7 @@ namespace De.Torderel.CPWS.Framework.Utils.DB
 
 
             // also create primary keys
-            strCTStatement += " CONSTRAINT PK_" + strTableName + " PRIMARY KEY CLUSTERED (";
+            strCTStatement += " CONSTRAINT [PK_" + strTableName + "] PRIMARY KEY CLUSTERED (";
             strCTStatement += "[" + HelperRoutines.EnsurePrefix(strColPrefix, "_ID") + "],";
 
             // user-defined primary keys
@@ -1140,14 +1184,14 @@ namespace De.Torderel.CPWS.Framework.Utils.DB
             {
                 foreach (int i in primaryKeys)
                 {
-                    strCTStatement += "[" + dtSchemaTable.Rows[i]["ColumnName"].ToString() + "], ";
+                    strCTStatement += "[" + HelperRoutines.EnsurePrefix(strColPrefix, dtSchemaTable.Rows[i]["ColumnName"].ToString()) + "], ";
                 }
             }
             // schema based primary keys
             else
             {
                 // add primary keys
-                string strKeys = string.Join(", ", GetPrimaryKeys(dtSchemaTable));
+                string strKeys = string.Join(", ", GetPrimaryKeys(dtSchemaTable).Select(k => "[" + HelperRoutines.EnsurePrefix(strColPrefix, k) + "]"));
                 strCTStatement += strKeys;
                 boolPrimaryKeys = strKeys.Length > 0;
             }
@@ -1194,8 +1238,12 @@ namespace De.Torderel.CPWS.Framework.Utils.DB
 
                 if (addColumn)
                 {
-                    strCTStatement += drColumn["ColumnName"].ToString() + " ";
+                    strCTStatement += "[" + drColumn["ColumnName"].ToString() + "] ";
                     strCTStatement += GetSQLType(drColumn);
+                }
+                else
+                {
+                    continue;
                 }
 
                 bool key = false;
@@ -1211,6 +1259,10 @@ namespace De.Torderel.CPWS.Framework.Utils.DB
                         }
                     }
                 }
+                else if (dtSchemaTable.Columns.Contains("IsKey"))
+                {
+                    key = (bool)drColumn["IsKey"];
+                }
 
                 if (key == false)
                 {
@@ -1225,7 +1277,7 @@ namespace De.Torderel.CPWS.Framework.Utils.DB
 
 
             // also create primary keys
-            strCTStatement += " CONSTRAINT PK_" + strTableName + " PRIMARY KEY CLUSTERED (";
+            strCTStatement += " CONSTRAINT [PK_" + strTableName + "] PRIMARY KEY CLUSTERED (";
             strCTStatement += "[_ID],";
 
             // user-defined primary keys
@@ -1240,7 +1292,7 @@ namespace De.Torderel.CPWS.Framework.Utils.DB
             else
             {
                 // add primary keys
-                string strKeys = string.Join(", ", GetPrimaryKeys(dtSchemaTable));
+                string strKeys = string.Join(", ", GetPrimaryKeys(dtSchemaTable).Select(k => "[" + k + "]"));
                 strCTStatement += strKeys;
                 boolPrimaryKeys = strKeys.Length > 0;
             }
@@ -1286,8 +1338,12 @@ namespace De.Torderel.CPWS.Framework.Utils.DB
 
                 if (addColumn)
                 {
-                    strCTStatement += HelperRoutines.EnsurePrefix(strColPrefix, drColumn["ColumnName"].ToString()) + " ";
+                    strCTStatement += "[" + HelperRoutines.EnsurePrefix(strColPrefix, drColumn["ColumnName"].ToString()) + "] ";
                     strCTStatement += GetSQLType(drColumn);
+                }
+                else
+                {
+                    continue;
                 }
 
                 bool key = false;
@@ -1303,6 +1359,10 @@ namespace De.Torderel.CPWS.Framework.Utils.DB
                         }
                     }
                 }
+                else if (dtSchemaTable.Columns.Contains("IsKey"))
+                {
+                    key = (bool)drColumn["IsKey"];
+                }
 
                 if (key == false)
                 {
@@ -1317,7 +1377,7 @@ namespace De.Torderel.CPWS.Framework.Utils.DB
 
 
             // also create primary keys
-            strCTStatement += " CONSTRAINT PK_" + strTableName + " PRIMARY KEY CLUSTERED (";
+            strCTStatement += " CONSTRAINT [PK_" + strTableName + "] PRIMARY KEY CLUSTERED (";
             strCTStatement += "[" + HelperRoutines.EnsurePrefix(strColPrefix, "_ID") + "],";
 
             // user-defined primary keys
@@ -1325,14 +1385,14 @@ namespace De.Torderel.CPWS.Framework.Utils.DB
             {
                 foreach (int i in primaryKeys)
                 {
-                    strCTStatement += "[" + dtSchemaTable.Rows[i]["ColumnName"].ToString() + "], ";
+                    strCTStatement += "[" + HelperRoutines.EnsurePrefix(strColPrefix, dtSchemaTable.Rows[i]["ColumnName"].ToString()) + "], ";
                 }
             }
             // schema based primary keys
             else
             {
                 // add primary keys
-                string strKeys = string.Join(", ", GetPrimaryKeys(dtSchemaTable));
+                string strKeys = string.Join(", ", GetPrimaryKeys(dtSchemaTable).Select(k => "[" + HelperRoutines.EnsurePrefix(strColPrefix, k) + "]"));
                 strCTStatement += strKeys;
                 boolPrimaryKeys = strKeys.Length > 0;
             }
@@ -2033,7 +2093,7 @@ namespace De.Torderel.CPWS.Framework.Utils.DB
         {
             string strSaveTableName = GetSaveTableName(strTableName);
 
-            string strSQL = "SELECT 1 AS Expr FROM INFORMATION_SCHEMA.TABLES WHERE (TABLE_NAME = '" + EscapeLiteral(strTableName) + "')";
+            string strSQL = "SELECT 1 AS Expr FROM INFORMATION_SCHEMA.TABLES WHERE (TABLE_NAME = '" + EscapeLiteral(strTableName.Split('.').Last()) + "')";
             return strSQL;
         }
         #endregion
@@ -2199,9 +2259,9 @@ namespace De.Torderel.CPWS.Framework.Utils.DB
         {
             int iColumnSize = -1;
 
-            int iNumericPrecision = 0;
+            int iNumericPrecision = 18;
 
-            int iNumericScale = 0;
+            int iNumericScale = 2;
 
             if (drSchemaRow["ColumnSize"].ToString() != string.Empty)
             {
@@ -2297,7 +2357,7 @@ namespace De.Torderel.CPWS.Framework.Utils.DB
             if (strSQLTypeName.EndsWith("datetime"))
                 return GetDateADO((DateTime)oData);
 
-            return string.Format("{0}", oData);
+            return string.Format(CultureInfo.InvariantCulture, "{0}", oData);
         }
 
         public static string GetDecimalSQL(decimal dData)
