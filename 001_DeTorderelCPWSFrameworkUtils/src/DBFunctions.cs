@@ -444,6 +444,7 @@ namespace De.Torderel.CPWS.Framework.Utils
                     // After both loops a new connection is requested and opened even when no
                     // script ran, so the instance always ends with a connection created after the
                     // upgrade checks.
+                    result = CloseConnection();
                     _con = DBAccess.GetConnectionStandardUser(Path.Combine(configWrapper.CurrentActiveDataDir, strDBFile), strKey);
                     result = OpenConnection();
                     if (result.OpSucceeded == false)
@@ -638,6 +639,7 @@ namespace De.Torderel.CPWS.Framework.Utils
 
                     // Ends with a newly requested, opened connection whether or not any script
                     // ran.
+                    result = CloseConnection();
                     _con = DBAccess.GetConnectionStandardUser(Path.Combine(configWrapper.CurrentActiveDataDir, strDBFile), strKey);
                     result = OpenConnection();
                     if (result.OpSucceeded == false)
@@ -1472,32 +1474,38 @@ namespace De.Torderel.CPWS.Framework.Utils
             // Offset of the next character to fetch within the field.
             long lOffset = 0;
 
-            // Keep reading until there is no more data
-            while (rdrData.Read())
+            try
             {
-                // Read bytes into output buffer
-                long lBytesRead = rdrData.GetChars(iColIndex, lOffset, buf, 0, buf.Length);
-                // For one row holding 2500 characters, GetChars returns 1024, 1024, 452 and then
-                // 0, so three chunks are appended and the loop ends.
-                while (lBytesRead > 0)
+                // Keep reading until there is no more data
+                while (rdrData.Read())
                 {
-                    // Keep track of the buffer offset
-                    lOffset += lBytesRead;
-
-                    // Only the first lBytesRead entries of the buffer hold new characters; for the
-                    // last chunk of 452 the rest is left over from before.
-                    for (int i = 0; i < lBytesRead; i++)
+                    lOffset = 0;
+                    // Read bytes into output buffer
+                    long lBytesRead = rdrData.GetChars(iColIndex, lOffset, buf, 0, buf.Length);
+                    // For one row holding 2500 characters, GetChars returns 1024, 1024, 452 and then
+                    // 0, so three chunks are appended and the loop ends.
+                    while (lBytesRead > 0)
                     {
-                        sb.Append(buf[i]);
-                    }
+                        // Keep track of the buffer offset
+                        lOffset += lBytesRead;
 
-                    // Read more bytes
-                    lBytesRead = rdrData.GetChars(iColIndex, lOffset, buf, 0, buf.Length);
+                        // Only the first lBytesRead entries of the buffer hold new characters; for the
+                        // last chunk of 452 the rest is left over from before.
+                        for (int i = 0; i < lBytesRead; i++)
+                        {
+                            sb.Append(buf[i]);
+                        }
+
+                        // Read more bytes
+                        lBytesRead = rdrData.GetChars(iColIndex, lOffset, buf, 0, buf.Length);
+                    }
                 }
             }
-
-            // Close the reader
-            rdrData.Close();
+            finally
+            {
+                // Close the reader
+                rdrData.Close();
+            }
 
             // The reader was closed above, so the connection is free again when the text is
             // returned.
@@ -2002,9 +2010,9 @@ namespace De.Torderel.CPWS.Framework.Utils
             {
                 // The three texts become new commands assigned to the adapter, replacing any
                 // earlier ones, before Update processes the pending rows.
-                daAdapter.UpdateCommand = new SqlCommand(strUpdate);
-                daAdapter.InsertCommand = new SqlCommand(strInsert);
-                daAdapter.DeleteCommand = new SqlCommand(strDelete);
+                daAdapter.UpdateCommand = new SqlCommand(strUpdate, _con.Connection);
+                daAdapter.InsertCommand = new SqlCommand(strInsert, _con.Connection);
+                daAdapter.DeleteCommand = new SqlCommand(strDelete, _con.Connection);
                 daAdapter.Update(dsData, strDataTable);
                 result.OpSucceeded = true;
             }
@@ -2757,7 +2765,7 @@ namespace De.Torderel.CPWS.Framework.Utils
                 cmdRead = new SqlCommand(strProcName, _con.Connection);
                 cmdRead.CommandType = CommandType.StoredProcedure;
                 // Parameters are added in array order.
-                foreach (SqlParameter sqlParam in lstParams)
+                foreach (SqlParameter sqlParam in lstParams ?? new SqlParameter[0])
                 {
                     cmdRead.Parameters.Add(sqlParam);
                 }
@@ -2809,7 +2817,7 @@ namespace De.Torderel.CPWS.Framework.Utils
                 cmdRead.CommandType = CommandType.StoredProcedure;
                 // The foreach casts every element to SqlParameter; an element of another type
                 // throws InvalidCastException, which ends in a failed Result.
-                foreach (SqlParameter sqlParam in lstParams)
+                foreach (SqlParameter sqlParam in lstParams ?? new ArrayList())
                 {
                     cmdRead.Parameters.Add(sqlParam);
                 }
@@ -2867,7 +2875,7 @@ namespace De.Torderel.CPWS.Framework.Utils
                 dtSchema.Columns.Contains("AutoIncrementSeed") &&
                 dtSchema.Columns.Contains("AutoIncrementStep") &&
                 dtSchema.Columns.Contains("DefaultValue") &&
-                dtSchema.Columns.Contains("Ausdruck") &&
+                dtSchema.Columns.Contains("Expression") &&
                 dtSchema.Columns.Contains("ColumnMapping") &&
                 dtSchema.Columns.Contains("BaseTableNamespace") &&
                 dtSchema.Columns.Contains("BaseColumnNamespace"))
