@@ -10,7 +10,7 @@ namespace De.Torderel.CPWS.Framework.Utils
         select = 1, // user can select items from shown content
         edit = 2, // user can select and edit items from shown content
         modal = 4, // normal MessageBox
-        rowNumbers = 4, // normal MessageBox with number column
+        rowNumbers = 16, // normal MessageBox with number column
         noSort = 8 // normal MessageBox without sorting the values
     }
 }
