@@ -81,7 +81,7 @@ namespace De.Torderel.CPWS.Framework.Utils
                 string[] dirs = Directory.GetDirectories(strSourcePath);
                 for (int i = 0; i < dirs.Length; i++)
                 {
-                    FileAttributes attrs = GetFileAttributes(dirs[i]);
+                    FileAttributes attrs = new DirectoryInfo(dirs[i]).Attributes;
                     DirectoryInfo dirInfo = new DirectoryInfo(dirs[i]);
 
                     result = CopyDirectory(dirs[i], Path.Combine(strDestinationPath, dirInfo.Name), bOverwriteExisting);
@@ -161,7 +161,7 @@ namespace De.Torderel.CPWS.Framework.Utils
                     }
                 }
 
-                FileAttributes fileAttributes = GetFileAttributes(strOldDirectoryName);
+                FileAttributes fileAttributes = new DirectoryInfo(strOldDirectoryName).Attributes;
                 result = RemoveDirectoryAttributes(strOldDirectoryName, FileAttributes.ReadOnly);
                 if (!result.OpSucceeded)
                 {
@@ -170,7 +170,7 @@ namespace De.Torderel.CPWS.Framework.Utils
 
                 Directory.Move(strOldDirectoryName, strNewDirectoryName);
 
-                result = SetFileAttributes(strNewDirectoryName, fileAttributes);
+                result = SetDirectoryAttributes(strNewDirectoryName, fileAttributes);
                 if (!result.OpSucceeded)
                 {
                     throw new IOException(result.ErrMsg);
@@ -364,7 +364,7 @@ namespace De.Torderel.CPWS.Framework.Utils
                         // oldname Backup01_001.txt --> newname Backup01_002.txt
                         int iTemp = strFilePath.Length - Path.GetExtension(strFilePath).Length;
                         string strTemp = strFilePath.Substring(iTemp - 5, 5);
-                        strFilePath = strFilePath.Replace(strTemp, string.Format("({0:000})", iName));
+                        strFilePath = strFilePath.Remove(iTemp - 5, 5).Insert(iTemp - 5, string.Format("({0:000})", iName));
                         LoggingService.Log(LogLevelEnum.SuccessAudit, "FileIO CheckFile: File has been renamed to " + strFilePath);
                     }
                     else
@@ -447,7 +447,7 @@ namespace De.Torderel.CPWS.Framework.Utils
                     throw new ArgumentNullException("Invalid destination file name!");
                 }
 
-                result = EnsureDirectoryExists(Path.GetDirectoryName(strDestinationFile));
+                result = string.IsNullOrEmpty(Path.GetDirectoryName(strDestinationFile)) ? new Result(true, string.Empty) : EnsureDirectoryExists(Path.GetDirectoryName(strDestinationFile));
                 if (!result.OpSucceeded)
                 {
                     throw new IOException(result.ErrMsg);
