@@ -109,7 +109,7 @@ namespace De.Torderel.CPWS.Framework.Utils.Files
 					// Attributes are read before the copy and applied only after the subfolder has
 					// been filled, so a read-only flag on the copy can't block writing its
 					// contents.
-					FileAttributes faSourceAttributes = GetFileAttributes(strSubDirectories[i]);
+					FileAttributes faSourceAttributes = new DirectoryInfo(strSubDirectories[i]).Attributes;
 					DirectoryInfo di = new DirectoryInfo(strSubDirectories[i]);
 
 					erg = CopyDirectory(strSubDirectories[i], Path.Combine(strDestinationPath, di.Name),
@@ -179,7 +179,7 @@ namespace De.Torderel.CPWS.Framework.Utils.Files
 
 				// Read-only is cleared on the folder itself before RemoveDirectory, which, with
 				// both flags true, also clears it on everything inside.
-				if (Directory.Exists(strNewDirectoryName))
+				if (Directory.Exists(strNewDirectoryName) && !string.Equals(Path.GetFullPath(strNewDirectoryName), Path.GetFullPath(strOldDirectoryName), StringComparison.OrdinalIgnoreCase))
 				{
 					erg = RemoveDirectoryAttributes(strNewDirectoryName, FileAttributes.ReadOnly);
 					if (!erg.OpSucceeded)
@@ -196,7 +196,7 @@ namespace De.Torderel.CPWS.Framework.Utils.Files
 
 				// Captured before the read-only flag is cleared, so SetFileAttributes below can
 				// put it back on the renamed folder.
-				FileAttributes faSourceAttributes = GetFileAttributes(strOldDirectoryName);
+				FileAttributes faSourceAttributes = new DirectoryInfo(strOldDirectoryName).Attributes;
 
 				erg = RemoveDirectoryAttributes(strOldDirectoryName, FileAttributes.ReadOnly);
 				if (!erg.OpSucceeded)
@@ -275,6 +275,8 @@ namespace De.Torderel.CPWS.Framework.Utils.Files
 				}
 
 				Directory.Move(strSourcePath, strDestinationPath);
+
+				erg.OpSucceeded = true;
 			}
 			catch (Exception ex)
 			{
@@ -347,12 +349,16 @@ namespace De.Torderel.CPWS.Framework.Utils.Files
 						{
 							throw new IOException(erg.ErrMsg);
 						}
+						if (erg.SuccessMsg != string.Empty)
+						{
+							bShowReadOnly = true;
+						}
 					}
 				}
 
-				// erg holds the result of the latest call made above, so a non-empty SuccessMsg
-				// from a subfolder means content remained and this folder is kept.
-				if (erg.SuccessMsg != string.Empty && Directory.Exists(strPath))
+				// A skipped file here, or a non-empty SuccessMsg from any subfolder, means content
+				// remained and this folder is kept.
+				if ((bShowReadOnly || erg.SuccessMsg != string.Empty) && Directory.Exists(strPath))
 				{
 					bShowReadOnly = true;
 				}
@@ -375,9 +381,9 @@ namespace De.Torderel.CPWS.Framework.Utils.Files
 					}
 					else
 					{
-						// Directory.Delete without recursion removes only an empty folder. If a
-						// skipped read-only file is still inside, it throws and the catch returns
-						// a failed Result.
+						// Directory.Delete without recursion removes only an empty folder; if
+						// anything is still inside, it throws and the catch returns a failed
+						// Result.
 						Directory.Delete(strPath);
 					}
 				}
@@ -425,7 +431,7 @@ namespace De.Torderel.CPWS.Framework.Utils.Files
 						// swapped.
 						int fE = strFilePath.Length - Path.GetExtension(strFilePath).Length;
 						string fNO = strFilePath.Substring(fE - 5, 5);
-						strFilePath = strFilePath.Replace(fNO, $"({iTempIntVar:000})");
+						strFilePath = strFilePath.Substring(0, fE - 5) + $"({iTempIntVar:000})" + strFilePath.Substring(fE);
 
 						LoggingService.Log(LogLevelEnum.SuccessAudit, "FileIO CheckFile: File has been renamed to " + strFilePath);
 					}
@@ -594,7 +600,7 @@ namespace De.Torderel.CPWS.Framework.Utils.Files
 					throw new IOException(erg.ErrMsg);
 				}
 
-				if (File.Exists(strNewFileName))
+				if (File.Exists(strNewFileName) && !string.Equals(Path.GetFullPath(strNewFileName), Path.GetFullPath(strOldFileName), StringComparison.OrdinalIgnoreCase))
 				{
 					erg = RemoveFile(strNewFileName, true);
 					if (!erg.OpSucceeded)
