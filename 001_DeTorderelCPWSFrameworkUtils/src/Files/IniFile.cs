@@ -105,7 +105,7 @@ namespace De.Torderel.CPWS.Framework.Utils.Files
                 for (Int32 i = 0; i < sbItems.Count; i++)
                 {
                     String strKeyValueKey = sbItems[i];
-                    int cbKeyValue = Encoding.ASCII.GetBytes(strKeyValueKey, 0, strKeyValueKey.Length, byValue, iIndex);
+                    int cbKeyValue = Encoding.Default.GetBytes(strKeyValueKey, 0, strKeyValueKey.Length, byValue, iIndex);
                     iIndex += cbKeyValue;
                     byValue[iIndex] = 0;
                     iIndex += 1;
@@ -144,6 +144,11 @@ namespace De.Torderel.CPWS.Framework.Utils.Files
         {
             StringBuilder strTemp = new StringBuilder(256);
             Int32 iReturn = GetPrivateProfileString(strSection, strKey, "", strTemp, strTemp.Capacity, strFilePath);
+            while (iReturn >= strTemp.Capacity - 2)
+            {
+                strTemp = new StringBuilder(strTemp.Capacity * 2);
+                iReturn = GetPrivateProfileString(strSection, strKey, "", strTemp, strTemp.Capacity, strFilePath);
+            }
             if (iReturn != 0)
             {
                 return strTemp.ToString();
