@@ -38,10 +38,10 @@ namespace De.Torderel.CPWS.Framework.Utils.Helpers
       /// </summary>
       public static Regex PatternIBAN = new Regex(@"^[0-9]*$");
       /// <summary>
-      /// Needs two digits starting with 0 or 1, a slash, then a four-digit year whose first digit
-      /// is not 0. Only the start of the text is anchored.
+      /// Needs a month from 01 to 12, a slash, then a four-digit year whose first digit
+      /// is not 0. The whole text must match.
       /// </summary>
-      public static Regex PaternMMJJJJ = new Regex(@"^[01][0-9][\/][1-9][0-9]{3}");
+      public static Regex PaternMMJJJJ = new Regex(@"^(0[1-9]|1[0-2])[\/][1-9][0-9]{3}$");
       /// <summary>
       /// Matches text containing none of the characters \ / : * ? " &lt; &gt; |, and the empty
       /// string matches as well.
@@ -297,7 +297,8 @@ namespace De.Torderel.CPWS.Framework.Utils.Helpers
       {
         foreach (DataColumn dc in dtResult.Columns)
         {
-          dr[dc.ColumnName].ToString().Replace(sep1, sep2);
+          if (dr[dc.ColumnName] is string)
+            dr[dc.ColumnName] = dr[dc.ColumnName].ToString().Replace(sep1, sep2);
         }
       }
 
@@ -331,7 +332,8 @@ namespace De.Torderel.CPWS.Framework.Utils.Helpers
       {
         for (int i = 0; i < dr.ItemArray.Length; i++)
         {
-          dr[i].ToString().Replace(sep1, sep2);
+          if (dr[i] is string)
+            dr[i] = dr[i].ToString().Replace(sep1, sep2);
         }
       }
 
@@ -363,7 +365,8 @@ namespace De.Torderel.CPWS.Framework.Utils.Helpers
 
       for (int i = 0; i < drResult.ItemArray.Length; i++)
       {
-        drResult[i].ToString().Replace(sep1, sep2);
+        if (drResult[i] is string)
+          drResult[i] = drResult[i].ToString().Replace(sep1, sep2);
       }
 
       return drResult;
