@@ -172,6 +172,11 @@ namespace De.Torderel.CPWS.Framework.Utils
         {
             StringBuilder strValue = new StringBuilder(256);
             int iValue = GetPrivateProfileString(strSection, strKey, "", strValue, strValue.Capacity, strFilePath);
+            while (iValue == strValue.Capacity - 1)
+            {
+                strValue = new StringBuilder(strValue.Capacity * 2);
+                iValue = GetPrivateProfileString(strSection, strKey, "", strValue, strValue.Capacity, strFilePath);
+            }
 
             if (iValue != 0)
             {
