@@ -18,7 +18,10 @@ namespace De.Torderel.CPWS.Framework.Utils.Security
         {
             var des = DES.Create();
             DESCryptoServiceProvider desCSP = (DESCryptoServiceProvider)des;
-            return Encoding.ASCII.GetString(desCSP.Key);
+            byte[] key = desCSP.Key;
+            for (int i = 0; i < key.Length; i++)
+                key[i] &= 0x7F;
+            return Encoding.ASCII.GetString(key);
         }
 
         public static Result EncryptString(string strInput, string strOutputFile, Encoding enc, string strKey)
@@ -27,20 +30,22 @@ namespace De.Torderel.CPWS.Framework.Utils.Security
 
             try
             {
-                FileStream fsStream = new FileStream(strOutputFile, FileMode.Create, FileAccess.Write);
-                DESCryptoServiceProvider cryptic = new DESCryptoServiceProvider();
+                using (FileStream fsStream = new FileStream(strOutputFile, FileMode.Create, FileAccess.Write))
+                {
+                    DESCryptoServiceProvider cryptic = new DESCryptoServiceProvider();
 
-                cryptic.Key = enc.GetBytes(strKey);
-                cryptic.IV = enc.GetBytes(strKey);
+                    cryptic.Key = enc.GetBytes(strKey);
+                    cryptic.IV = enc.GetBytes(strKey);
 
-                ICryptoTransform decr = cryptic.CreateEncryptor();
+                    ICryptoTransform decr = cryptic.CreateEncryptor();
 
-                CryptoStream encStream = new CryptoStream(fsStream, decr, CryptoStreamMode.Write);
-                byte[] byInput = enc.GetBytes(strInput);
-                encStream.Write(byInput, 0, byInput.Length);
-                encStream.Close();
+                    CryptoStream encStream = new CryptoStream(fsStream, decr, CryptoStreamMode.Write);
+                    byte[] byInput = enc.GetBytes(strInput);
+                    encStream.Write(byInput, 0, byInput.Length);
+                    encStream.Close();
 
-                fsStream.Close();
+                    fsStream.Close();
+                }
 
                 oResult.OpSucceeded = true;
             }
@@ -60,22 +65,26 @@ namespace De.Torderel.CPWS.Framework.Utils.Security
 
             try
             {
-                FileStream fsInput = new FileStream(strInputFile, FileMode.Open, FileAccess.Read);
-                DESCryptoServiceProvider cryptic = new DESCryptoServiceProvider();
+                using (FileStream fsInput = new FileStream(strInputFile, FileMode.Open, FileAccess.Read))
+                {
+                    DESCryptoServiceProvider cryptic = new DESCryptoServiceProvider();
 
-                cryptic.Key = enc.GetBytes(strKey);
-                cryptic.IV = enc.GetBytes(strKey);
+                    cryptic.Key = enc.GetBytes(strKey);
+                    cryptic.IV = enc.GetBytes(strKey);
 
-                ICryptoTransform encr = cryptic.CreateDecryptor();
+                    ICryptoTransform encr = cryptic.CreateDecryptor();
 
-                CryptoStream decStream = new CryptoStream(fsInput, encr, CryptoStreamMode.Read);
+                    CryptoStream decStream = new CryptoStream(fsInput, encr, CryptoStreamMode.Read);
 
-                StreamReader srInput = new StreamReader(decStream, enc);
-                string strOutput = srInput.ReadToEnd();
-                strReturn = strOutput;
+                    using (StreamReader srInput = new StreamReader(decStream, enc))
+                    {
+                        string strOutput = srInput.ReadToEnd();
+                        strReturn = strOutput;
+                    }
 
-                fsInput.Close();
-                decStream.Close();
+                    fsInput.Close();
+                    decStream.Close();
+                }
             }
             catch (CryptographicException ex)
             {
