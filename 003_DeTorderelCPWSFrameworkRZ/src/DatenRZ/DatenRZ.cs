@@ -170,6 +170,11 @@ namespace De.Torderel.CPWS.Framework.RZ.DatenRZ
                             }
                         }
                     }
+
+                    if (bTmp)
+                    {
+                        TableNames = null;
+                    }
                 }
                 // Called only after every order has been filled in, so it sees the complete set of
                 // values.
