@@ -143,7 +143,7 @@ namespace De.Torderel.CPWS.Framework.RZ
                   // Only this folder's _customProperties dictionary is written, which is the shape
                   // GetCustomProperties accepts back.
                   bf.Serialize(ms, _customProperties);
-                  return ms.GetBuffer();
+                  return ms.ToArray();
               }
           }
           catch (Exception ex)
