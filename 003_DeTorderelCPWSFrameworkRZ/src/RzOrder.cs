@@ -302,7 +302,8 @@ namespace De.Torderel.CPWS.Framework.RZ
                 sb.Append("I10").Append(_rzDelimiter);
                 // Counts the months in the range inclusively, so MonthFrom 3 and MonthTo 12 give
                 // 10. Both must be set, or .Value throws InvalidOperationException.
-                sb.Append((_rzOrderDef.MonthTo.Value - _rzOrderDef.MonthFrom.Value + 1).ToString()).Append(_rzDelimiter);
+                sb.Append((_rzOrderDef.MonthTo.Value - _rzOrderDef.MonthFrom.Value + 1
+                    + ((_rzOrderDef.MonthFromCurrentYear == false && _rzOrderDef.MonthToCurrentYear == true) ? 12 : 0)).ToString()).Append(_rzDelimiter);
 
                 // I11
                 sb.Append("I11").Append(_rzDelimiter);
@@ -364,8 +365,11 @@ namespace De.Torderel.CPWS.Framework.RZ
             {
                 // Builds the columns first when no table exists yet, using the same style that is
                 // then passed to the import.
-                if (_dtResponse == null)
-                    BuildResponseDataTable(dtCreationStyle);
+                if (_dtResponse == null && !BuildResponseDataTable(dtCreationStyle))
+                {
+                    _dtResponse = null;
+                    HelperRoutines.ThrowExOnUnmatchedCondition(false, "BuildResponseDataTable failed");
+                }
 
                 // no need to re-populate
                 if (_dtResponse.Rows.Count > 0)
@@ -384,6 +388,7 @@ namespace De.Torderel.CPWS.Framework.RZ
             catch (Exception ex)
             {
                 LoggingService.Log(LogLevelEnum.LOG_ERROR, "PopulateResponseDataTable failed : " + ex.Message);
+                bResult = false;
             }
             return bResult;
         }
