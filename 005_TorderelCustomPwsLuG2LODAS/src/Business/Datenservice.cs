@@ -148,7 +148,8 @@ namespace Torderel.Custom.Pws.LuG2LODAS.Business
                 }
                 else
                 {
-                    result.ErrMsg = string.Format("Die Datenbank {0} \r\nist nicht vorhanden!", sqlResult[0]);
+                    result.OpSucceeded = false;
+                    result.ErrMsg = string.Format("Die Datenbank {0} \r\nist nicht vorhanden!", string.Format("{0:0000000}_{1:00000}", berater, mandant));
                     return result;
                 }
 
@@ -237,7 +238,11 @@ namespace Torderel.Custom.Pws.LuG2LODAS.Business
                         {
                             if (files[index].ToUpper().Contains(LugMdf))
                             {
-                                DetachDeleteDatabase(files[index], true);
+                                result = DetachDeleteDatabase(files[index], true);
+                                if (!result.OpSucceeded)
+                                {
+                                    return result;
+                                }
                             }
                         }
                         else
@@ -334,8 +339,13 @@ namespace Torderel.Custom.Pws.LuG2LODAS.Business
                             FileIO.RemoveFile(zip, true);
                         }
 
-                        FileIO.RemoveDirectory(dirList[index], true, true);
+                        var removeResult = FileIO.RemoveDirectory(dirList[index], true, true);
+                        if (!removeResult.OpSucceeded)
+                        {
+                            return removeResult;
+                        }
                     }
+                    result.OpSucceeded = true;
                 }
 
             }
