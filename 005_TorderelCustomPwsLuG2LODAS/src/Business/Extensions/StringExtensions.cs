@@ -28,7 +28,7 @@ namespace Torderel.Custom.Pws.LuG2LODAS.Business.Extensions
             value = value.Replace('^', ' ');
             // Only the listed characters are replaced; letters, digits and everything else stay,
             // e.g. "a::b" becomes "a  b" and then "a b".
-            while (value.LastIndexOf("__") > 0)
+            while (value.LastIndexOf("__") >= 0)
                 value = value.Replace("__", "_");
             while (value.LastIndexOf("  ") > 0)
                 value = value.Replace("  ", " ");
