@@ -115,6 +115,7 @@ namespace Torderel.Custom.Pws.LuG2LODAS.Business
             catch (System.Exception ex)
             {
                 LoggingService.Log(LogLevelEnum.Error, "Institutionen.Institutionen(...) failed : " + ex.Message);
+                _institutionDbContext.Close();
                 ret.ErrMsg = "113";
                 return ret;
             }
