@@ -24,8 +24,9 @@ namespace Torderel.Custom.Pws.LuG2LODAS.Business.LodasImport
     {
         /// <summary>
         /// Only a null list returns early with an error message. OpSucceeded is set once the loops
-        /// finish without an exception escaping. The Results of ReadTableData and WriteExportTXT
-        /// are not checked, so failures they catch themselves do not change the outcome.
+        /// finish without an exception escaping. The Results of ReadTableData are not checked, so
+        /// failures it catches itself do not change the outcome; a failed WriteExportTXT ends the
+        /// run with its error message.
         /// </summary>
         public Result WriteLodasImportFiles(List<DataTable> lodasDataTableList, MetaData metaData)
         {
@@ -109,11 +110,11 @@ namespace Torderel.Custom.Pws.LuG2LODAS.Business.LodasImport
                                 // description.
                                 if (!metaData.ApplyLA) continue;
 
-                                // iMonth counts calendar months from January and wraps after
-                                // December, while iMonthAdd is the buffer slot. With a 14-month
-                                // period, slots 0 to 11 take months 1 to 12 and slots 12 and 13
-                                // take months 1 and 2 again.
-                                var iMonth = 1;
+                                // iMonth counts calendar months from the month of DateFrom and
+                                // wraps after December, while iMonthAdd is the buffer slot. With a
+                                // 14-month period starting in January, slots 0 to 11 take months
+                                // 1 to 12 and slots 12 and 13 take months 1 and 2 again.
+                                var iMonth = metaData.DateFrom.Month;
                                 var iMonthAdd = 0;
 
                                 while (iMonthAdd < iCountExportSetEntries)
@@ -246,7 +247,12 @@ namespace Torderel.Custom.Pws.LuG2LODAS.Business.LodasImport
 
                 if (metaData.IsJanuary)
                 {
-                    WriteExportTXT(metaData, dtBaseExportDate, stringBorder, fieldBorder, sbTableData, sbDataValues[0]);
+                    var writeResult = WriteExportTXT(metaData, dtBaseExportDate, stringBorder, fieldBorder, sbTableData, sbDataValues[0]);
+                    if (!writeResult.OpSucceeded)
+                    {
+                        result.ErrorMessage = writeResult.ErrorMessage;
+                        return result;
+                    }
                 }
                 else
                 {
@@ -258,7 +264,12 @@ namespace Torderel.Custom.Pws.LuG2LODAS.Business.LodasImport
                         DateTime dateTime = dtBaseExportDate.AddMonths(iLoopDataMonth);
                         if (sbDataValues[iLoopDataMonth] != null)
                         {
-                            WriteExportTXT(metaData, dateTime, stringBorder, fieldBorder, sbTableData, sbDataValues[iLoopDataMonth]);
+                            var writeResult = WriteExportTXT(metaData, dateTime, stringBorder, fieldBorder, sbTableData, sbDataValues[iLoopDataMonth]);
+                            if (!writeResult.OpSucceeded)
+                            {
+                                result.ErrorMessage = writeResult.ErrorMessage;
+                                return result;
+                            }
                         }
                     }
                 }
@@ -486,11 +497,9 @@ namespace Torderel.Custom.Pws.LuG2LODAS.Business.LodasImport
                 IniFile.WriteIniStringValue("ALLGEMEIN", "Zahlenkomma", ",", exportFile);
                 IniFile.WriteIniStringValue("ALLGEMEIN", "Feldtrennzeichen", fieldBorder, exportFile);
                 IniFile.WriteIniStringValue("ALLGEMEIN", "Datumsformat", "TT.MM.JJJJ", exportFile);
-                // In a .NET format string, / stands for the current culture's date separator. The
-                // valid-from date is therefore always the first of the export month, in a
-                // culture-dependent form; with a dot separator, March gives 01.03. followed by the
-                // year.
-                IniFile.WriteIniStringValue("ALLGEMEIN", "StammdatenGueltigAb", dtExportDate.ToString(@"01/MM/yyyy"), exportFile);
+                // The valid-from date is always the first of the export month, written with dots
+                // as declared in Datumsformat; March gives 01.03. followed by the year.
+                IniFile.WriteIniStringValue("ALLGEMEIN", "StammdatenGueltigAb", dtExportDate.ToString(@"01.MM.yyyy"), exportFile);
 
                 // windows-1252 stores umlauts as single bytes, and the encoder replaces characters
                 // outside that code page.
