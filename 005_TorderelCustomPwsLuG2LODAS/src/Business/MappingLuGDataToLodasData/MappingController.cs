@@ -212,6 +212,7 @@ namespace Torderel.Custom.Pws.LuG2LODAS.Business.MappingLuGDataToLodasData
                 for (var i = 0; i < tmpTable.Rows.Count; i++)
                 {
                     var lngIndex = 0;
+                    bRowIsNotEmpty = false;
                     var dr = mappingTable.NewRow();
                     for (var j = 0; j < tmpTable.Columns.Count; j++)
                     {
