@@ -331,9 +331,10 @@ namespace Torderel.Custom.Pws.LuG2LODAS.Business.Rz
             Result result = new Result(false, "");
 
             int failureCounter = 0;
+            int startIndex = 0;
             try
             {
-                // Each pass walks every file from the start, using the current folder. Example:
+                // Each pass starts at the file that failed in the previous pass, using the current folder. Example:
                 // pass 1 fails and the folder switches to the local backup folder; pass 2 fails
                 // and it switches to the folder on the first line of filepath.txt, if that file
                 // and folder exist; pass 3 fails, the loop stops and the result is code 129. A
@@ -343,7 +344,7 @@ namespace Torderel.Custom.Pws.LuG2LODAS.Business.Rz
                     _bIsFailure = false;
                     failureCounter += 1;
 
-                    for (int i = 0; i < _fileInformation.Length; i++)
+                    for (int i = startIndex; i < _fileInformation.Length; i++)
                     {
                         try
                         {
@@ -366,8 +367,8 @@ namespace Torderel.Custom.Pws.LuG2LODAS.Business.Rz
                                 string strQuery = "BULK INSERT TORDEREL.[" + _fileInformation[i].Name.Replace(".asc", "").Replace("]", "]]") + "] FROM '" +
                                     Path.Combine(_sicherungsverzeichnis, _fileInformation[i].Name).Replace("'", "''") + @"' WITH (DATAFILETYPE = 'native')";
 
-                                // If the connection check fails, this file is passed over and no
-                                // failure is marked.
+                                // If the connection check fails, the pass is marked as failed and
+                                // the next pass retries this file.
                                 if (_dbFunktion.CheckDBConnection().OpSucceeded)
                                 {
                                     try
@@ -384,6 +385,7 @@ namespace Torderel.Custom.Pws.LuG2LODAS.Business.Rz
                                         LoggingService.Log(LogLevelEnum.Error, "Fehlermeldung BC: " + exc.StackTrace);
                                         LoggingService.Log(LogLevelEnum.Error, DateTime.Now + " " + DateTime.Now.Millisecond + "Zugriff auf das Verzeichnis der Freigabe verweigert");
                                         _bIsFailure = true;
+                                        startIndex = i;
 
                                         if (failureCounter == 1)
                                         {
@@ -407,9 +409,15 @@ namespace Torderel.Custom.Pws.LuG2LODAS.Business.Rz
                                             }
                                         }
                                         // break leaves the file loop, so the do-while starts a new
-                                        // pass from the first file with the new folder.
+                                        // pass from the failed file with the new folder.
                                         break;
                                     }
+                                }
+                                else
+                                {
+                                    _bIsFailure = true;
+                                    startIndex = i;
+                                    break;
                                 }
 
                             }
