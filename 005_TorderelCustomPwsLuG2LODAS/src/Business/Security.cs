@@ -213,11 +213,11 @@ namespace Torderel.Custom.Pws.LuG2LODAS.Business
 
         foreach (AuthorizationEntry authorizationEntry in authorizationResult.AuthorizationEntryCollection)
         {
-          // An entry counts if its component and role equal any pair in componentRoles, even one
-          // belonging to another component than the list being scanned, or if it has
-          // GlobalNukoRole with consultant/client data.
-          if (componentRoles.ContainsKey(authorizationEntry.ComponentId) && componentRoles[authorizationEntry.ComponentId] == authorizationEntry.Role ||
-              authorizationEntry.Role == GlobalNukoRole && authorizationEntry.DataDescription?.DataType == AuthorizationEntryDataType.ConsultatntClient)
+          // An entry counts only if it has consultant/client data, and then if its component and
+          // role equal any pair in componentRoles, even one belonging to another component than
+          // the list being scanned, or if it has GlobalNukoRole.
+          if ((componentRoles.ContainsKey(authorizationEntry.ComponentId) && componentRoles[authorizationEntry.ComponentId] == authorizationEntry.Role ||
+              authorizationEntry.Role == GlobalNukoRole) && authorizationEntry.DataDescription?.DataType == AuthorizationEntryDataType.ConsultatntClient)
           {
             if (authorizationEntry.AuthorizationState == AuthorizationState.Allow)
             {
