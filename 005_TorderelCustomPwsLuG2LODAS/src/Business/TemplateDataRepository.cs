@@ -204,6 +204,7 @@ namespace Torderel.Custom.Pws.LuG2LODAS.Business
                 }
                 else
                 {
+                    result.OpSucceeded = false;
                     result.ErrorMessage = errMsg;
                 }
             }
@@ -474,9 +475,9 @@ namespace Torderel.Custom.Pws.LuG2LODAS.Business
                 #region Sonstige LA
 
                 // The LAsonstige table is not copied from a view. It is cleared through the
-                // private helper, whose Result is not checked here, and then refilled with fixed
-                // rows.
-                ExecuteQuery("TRUNCATE TABLE TORDEREL.LuG_map_LAsonstige");
+                // private helper, and a failed clear stops the method. It is then refilled with
+                // fixed rows.
+                if (!ExecuteQuery("TRUNCATE TABLE TORDEREL.LuG_map_LAsonstige").OpSucceeded) { return result; }
                 // Each block inserts fixed names with LodasLANummer set to NULL, for the grid to
                 // fill through the update command, and a fixed LodasLAStamm value. Here mandant
                 // and berater are written unquoted, as numbers.
@@ -532,17 +533,17 @@ namespace Torderel.Custom.Pws.LuG2LODAS.Business
                 // rows alone add six rows.
                 if (dTableFrmAzk.Rows.Count != 0)
                 {
-                    ExecuteQuery(azkStr);
+                    if (!ExecuteQuery(azkStr).OpSucceeded) { return result; }
                 }
 
                 if (dTableFrmFirmenwagen.Rows.Count != 0)
                 {
-                    ExecuteQuery(fwStr);
+                    if (!ExecuteQuery(fwStr).OpSucceeded) { return result; }
                 }
 
                 if (dTableFrmMutterschutz.Rows.Count != 0)
                 {
-                    ExecuteQuery(mutterStr);
+                    if (!ExecuteQuery(mutterStr).OpSucceeded) { return result; }
                 }
 
                 //Tabelle für sonstige Lohnkomponenten
