@@ -251,9 +251,9 @@ namespace Torderel.Custom.Pws.LuG2LODAS.Business
         #region #GetWarningTableList()
         /// <summary>
         /// Entry point for the checks. When ApplyLA is false no query runs and null is returned.
-        /// Otherwise the list from GetWarningDataTableList is returned even if that call failed:
-        /// the failure is only logged, and tables collected before the failing query are still
-        /// handed back. Null also comes back when every query returned no rows.
+        /// Otherwise the list from GetWarningDataTableList is returned. If that call failed, the
+        /// failure is logged and a section naming the error is appended after the tables collected
+        /// before the failing query. Null also comes back when every query returned no rows.
         /// </summary>
         public List<DataTable> GetWarningTableList()
         {
@@ -264,9 +264,18 @@ namespace Torderel.Custom.Pws.LuG2LODAS.Business
             {
                 var result = GetWarningDataTableList(out dataTableList, _metaData);
                 // A failed check run does not stop the caller; its message is logged at issue
-                // level and the possibly partial list is returned below.
+                // level and added as a last section, so the report shows it is incomplete.
                 if (result.OpSucceeded == false)
+                {
                     LoggingService.Log(LogLevelEnum.Issue, result.ErrorMessage);
+                    DataTable errorTable = new DataTable("<u><b><i>Prüfung abgebrochen</i></b></u>" +
+                        "<br>Die Prüfung konnte nicht vollständig durchgeführt werden. Die Ergebnisse der folgenden Prüfungen fehlen in diesem Protokoll.");
+                    errorTable.Columns.Add("Fehler");
+                    errorTable.Rows.Add(result.ErrorMessage ?? "");
+                    if (dataTableList == null)
+                        dataTableList = new List<DataTable>();
+                    dataTableList.Add(errorTable);
+                }
             }
             return dataTableList;
         }
