@@ -57,13 +57,16 @@ namespace Torderel.Custom.Pws.LuG2LODAS.Business.Xml
                                                     DtdProcessing = DtdProcessing.Prohibit,
                                                     XmlResolver = null
                                                 };
-                        XmlReader readerXml = XmlReader.Create(xmlFilePath, xmlReaderSettings);
-                        _xmlDoc = new XmlDocument();
+                        using (XmlReader readerXml = XmlReader.Create(xmlFilePath, xmlReaderSettings))
+                        {
+                            XmlDocument xmlDocument = new XmlDocument();
 
-                        // Load reads the whole file into memory, so every later lookup works on
-                        // this tree, and changes to the file on disk are not seen by this instance
-                        // afterwards.
-                        _xmlDoc.Load(readerXml);
+                            // Load reads the whole file into memory, so every later lookup works on
+                            // this tree, and changes to the file on disk are not seen by this instance
+                            // afterwards.
+                            xmlDocument.Load(readerXml);
+                            _xmlDoc = xmlDocument;
+                        }
                         result.OpSucceeded = true;
                     }
                 }
