@@ -50,9 +50,11 @@ namespace Torderel.Custom.Pws.LuG2LODAS.Business.Xml
                         // referenced files are read while loading.
                         xmlReaderSettings.DtdProcessing = DtdProcessing.Prohibit;
                         xmlReaderSettings.XmlResolver = null;
-                        XmlReader xmlReader = XmlReader.Create(xmlFilePath, xmlReaderSettings);
-                        _xmlDoc = new XmlDocument();
-                        _xmlDoc.Load(xmlReader);
+                        using (XmlReader xmlReader = XmlReader.Create(xmlFilePath, xmlReaderSettings))
+                        {
+                            _xmlDoc = new XmlDocument();
+                            _xmlDoc.Load(xmlReader);
+                        }
                         result.OpSucceeded = true;
                     }
                 }
