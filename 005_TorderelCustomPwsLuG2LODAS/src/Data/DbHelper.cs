@@ -8,6 +8,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
+using System.Globalization;
 using System.Text;
 using De.Torderel.CPWS.Framework.Utils.DB;
 using De.Torderel.CPWS.Framework.Utils.Logging;
@@ -61,7 +62,11 @@ namespace Torderel.Custom.Pws.LuG2LODAS.Data
                             }
                             else if (dr[i].GetType().FullName == "System.DateTime")
                             {
-                                row = $"'{Convert.ToDateTime(dr[i])}'";
+                                row = $"'{Convert.ToDateTime(dr[i]).ToString("yyyy-MM-ddTHH:mm:ss.fff", CultureInfo.InvariantCulture)}'";
+                            }
+                            else if (dr[i].GetType().FullName == "System.Boolean")
+                            {
+                                row = (bool)dr[i] ? "1" : "0";
                             }
                             else if (dr[i].GetType().FullName == "System.Double" || dr[i].GetType().FullName == "System.Decimal")
                             {
