@@ -203,7 +203,7 @@ namespace Torderel.Custom.Pws.LuG2LODAS.Data
 				string insertQueryKK = string.Format(
 					"SELECT LuGBerater, LuGMandant, KK_Betriebsnummer, KK_Gesch_stellen_Nr, KK_Art, KK_Name, KK_GS_Name, KK_GF, KK_Beitragskontonummer, Zahlungsart, KK_Konto, KK_BLZ, KK_Bankname, KK_IBAN, KK_BIC, KK_IBANkorrekt, UmlageArt, VW, VB "
 					+ "FROM         TORDEREL.LuG_qry_Map_KK_Liste "
-					+ "WHERE     (KK_Betriebsnummer <> 0 OR KK_Betriebsnummer IS NOT NULL) AND (KK_Gesch_stellen_Nr IS NOT NULL OR KK_Gesch_stellen_Nr <> 0) AND"
+					+ "WHERE     (KK_Betriebsnummer <> 0 AND KK_Betriebsnummer IS NOT NULL) AND (KK_Gesch_stellen_Nr IS NOT NULL AND KK_Gesch_stellen_Nr <> 0) AND"
 					+ " (LuGMandant = '{0}') AND (LuGBerater = '{1}') "
 					+ "ORDER BY LuGBerater, LuGMandant, KK_Betriebsnummer", mandant, berater);
 				// UpdateTable truncates before inserting, so the mapping table holds only this
@@ -248,7 +248,7 @@ namespace Torderel.Custom.Pws.LuG2LODAS.Data
 				// rows from the view so each wage-type number and name pair is inserted once.
 				insertQueryKK = string.Format(
 					"SELECT DISTINCT {0} FROM TORDEREL.LuG_qry_Map_LA_Liste " +
-					"WHERE (LuGMandant = '{1}' AND LuGBerater = '{2}' AND (LuGLANummer <> 0 OR LuGLANummer IS NOT NULL)) " +
+					"WHERE (LuGMandant = '{1}' AND LuGBerater = '{2}' AND (LuGLANummer <> 0 AND LuGLANummer IS NOT NULL)) " +
 					"ORDER BY LuGBerater, LuGMandant, LuGLANummer", LATableColumns, mandant, berater);
 				if (!UpdateTable(LAMapTable, LATableColumns, insertQueryKK).OpSucceeded)
 				{
@@ -286,7 +286,7 @@ namespace Torderel.Custom.Pws.LuG2LODAS.Data
 				// number and name, one client only.
 				insertQueryKK = string.Format(
 					"SELECT DISTINCT {0} FROM TORDEREL.LuG_qry_Map_NBA_Liste " +
-					"WHERE (LuGMandant = '{1}' AND LuGBerater = '{2}' AND (LuGNBANummer <> 0 OR LuGNBANummer IS NOT NULL)) " +
+					"WHERE (LuGMandant = '{1}' AND LuGBerater = '{2}' AND (LuGNBANummer <> 0 AND LuGNBANummer IS NOT NULL)) " +
 					"ORDER BY LuGBerater, LuGMandant, LuGNBANummer", NBATableColumns, mandant, berater);
 				if (!UpdateTable(NBAMapTable, NBATableColumns, insertQueryKK).OpSucceeded)
 				{
@@ -321,7 +321,7 @@ namespace Torderel.Custom.Pws.LuG2LODAS.Data
 				// order, which the positional insert requires.
 				insertQueryKK = string.Format(
 					"SELECT DISTINCT  LuGBerater, LuGMandant, BAVName, Vertragsart FROM TORDEREL.LuG_qry_Map_BAV_Liste " +
-					"WHERE (LuGMandant = '{0}' AND LuGBerater = '{1}' AND (Vertragsart <> 0 OR Vertragsart IS NOT NULL)) ORDER BY LuGBerater, LuGMandant, Vertragsart ", mandant, berater);
+					"WHERE (LuGMandant = '{0}' AND LuGBerater = '{1}' AND (Vertragsart <> 0 AND Vertragsart IS NOT NULL)) ORDER BY LuGBerater, LuGMandant, Vertragsart ", mandant, berater);
                 
 
 				// As in the other sections, a failed refill returns at once and leaves the BAV
@@ -1145,7 +1145,8 @@ namespace Torderel.Custom.Pws.LuG2LODAS.Data
 			}
 			catch (Exception e)
 			{
-				// The exception is only logged; ErrMsg is not set here.
+				// The exception is logged and reported as failure with its message.
+				result = new Result(false, e.Message);
 				LoggingService.Log(LogLevelEnum.Error, "DbLugToLodas.GetLStDate() failed : " + e.Message);
 			}
 
