@@ -16,6 +16,7 @@ using Torderel.Custom.Pws.LuG2LODAS.Business.Xml;
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
 using System.Reflection;
 using System.Text;
 
@@ -138,9 +139,8 @@ namespace Torderel.Custom.Pws.LuG2LODAS.Data
                 {
                     // Daten aus der Arbeits-Datenbank sichern
                     _kkTemplate = GetDataTable("select_KK_Vorbelegung");
-                    // All twelve reads share the connection opened above. GetDataTable swallows
-                    // its own errors and returns an empty table, so a failing query only leaves
-                    // that table empty, and TablesInsert later writes nothing for it.
+                    // All twelve reads share the connection opened above. GetDataTable rethrows
+                    // its errors, so a failing query aborts the backup through the catch below.
                     _kkTemplateSave = GetDataTable("select_KK_Speicherung");
                     _laTemplate = GetDataTable("select_LA_Vorbelegung");
                     _laTemplateSave = GetDataTable("select_LA_Speicherung");
@@ -170,7 +170,10 @@ namespace Torderel.Custom.Pws.LuG2LODAS.Data
             finally
             {
                 // Datenbankverbindung trennen
-                _dbLugToLodas.Close();
+                if (_dbLugToLodas != null)
+                {
+                    _dbLugToLodas.Close();
+                }
                 // Nulling the field makes the next method that needs the connection open a new
                 // one.
                 _dbLugToLodas = null;
@@ -184,8 +187,8 @@ namespace Torderel.Custom.Pws.LuG2LODAS.Data
         /// <returns>Rückgabe eines DataTable-Objekts</returns>
         public static DataTable GetDataTable(string stmtTag)
         {
-            // This empty table is what callers get back whenever anything below fails, because the
-            // catch only logs.
+            // This empty table is replaced by the query result. On a failure the catch logs the
+            // error and rethrows it.
             var dataTable = new DataTable();
             try
             {
@@ -208,8 +211,8 @@ namespace Torderel.Custom.Pws.LuG2LODAS.Data
                 // No parameters or placeholders are passed, so the statement for stmtTag is used
                 // exactly as stored in the XML file.
                 Result result = _xmlData.GetSqlQuery(XmlMode.XML_CURRENT, stmtTag, null, null, out sqlStmt);
-                // Both checks throw into the local catch, so the only visible effect for the
-                // caller is an empty DataTable plus a log entry.
+                // Both checks throw into the local catch, which logs the error and rethrows it
+                // to the caller.
                 if (!result.OpSucceeded)
                 {
                     // Abbruch
@@ -227,6 +230,7 @@ namespace Torderel.Custom.Pws.LuG2LODAS.Data
             catch (Exception e)
             {
                 LoggingService.Log(LogLevelEnum.Error, e.Message);
+                throw;
             }
             return dataTable;
         }
@@ -291,8 +295,8 @@ namespace Torderel.Custom.Pws.LuG2LODAS.Data
                 if (sqlStmt0and1 != null)
                 {
                     // Statements run in the order the tables were listed. If one batch throws, the
-                    // remaining batches are skipped, and the catch only logs the error without
-                    // telling the caller.
+                    // remaining batches are skipped, and the catch logs the error and rethrows it
+                    // to the caller.
                     _dbLugToLodas.ExecuteQuery(sqlStmt0and1.ToString());
                 }
                 if (sqlStmt0and2 != null)
@@ -344,6 +348,7 @@ namespace Torderel.Custom.Pws.LuG2LODAS.Data
             catch (Exception e)
             {
                 LoggingService.Log(LogLevelEnum.Error, e.Message);
+                throw;
             }
             finally
             {
@@ -423,9 +428,9 @@ namespace Torderel.Custom.Pws.LuG2LODAS.Data
                             }
                             else if (dataTable.Columns[columns].DataType.FullName == "System.DateTime")
                             {
-                                // The date is written in quotes using the default string form of
-                                // DateTime under the current culture.
-                                val = string.Format("'{0}'", Convert.ToDateTime(dataTable.Rows[rows].ItemArray[columns]));
+                                // The date is written in quotes in the culture-independent
+                                // ISO 8601 form.
+                                val = string.Format("'{0}'", Convert.ToDateTime(dataTable.Rows[rows].ItemArray[columns]).ToString("yyyy-MM-dd'T'HH:mm:ss.fff", CultureInfo.InvariantCulture));
                             }
                             else if (dataTable.Columns[columns].DataType.FullName == "System.Double" || dataTable.Columns[columns].DataType.FullName == "System.Decimal")
                             {
