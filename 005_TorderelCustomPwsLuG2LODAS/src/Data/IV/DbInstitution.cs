@@ -44,7 +44,7 @@ namespace Torderel.Custom.Pws.LuG2LODAS.Data.IV
             get
             {
                 // GetConnection stores the new object through the GetDB setter, so _db is filled
-                // after this call.
+                // after this call unless opening iv.mdf failed.
                 if (_db == null)
                     GetConnection(_dbFolder);
                 return _db;
@@ -86,6 +86,12 @@ namespace Torderel.Custom.Pws.LuG2LODAS.Data.IV
         {
             string err;
             GetDB = new DBFunctions(dbFolder, out err);
+            if (!string.IsNullOrEmpty(err))
+            {
+                LoggingService.Log(LogLevelEnum.debug, "DbInstitution.GetConnection() failed : " + err);
+                GetDB = null;
+                return null;
+            }
             return GetDB.Connection.Connection;
         }
 
