@@ -103,6 +103,7 @@ namespace Torderel.Custom.Pws.LuG2LODAS.Data.IV
             var result = _xmlQueryProvider.LoadXmlFile($"DBSQL\\DB_Institutionsdaten_V_{metaData.LuGVersion}.xml");
             if (!result.OpSucceeded)
             {
+                lugDb.Dispose();
                 return result;
             }
 
@@ -369,9 +370,8 @@ namespace Torderel.Custom.Pws.LuG2LODAS.Data.IV
                 // appends values in reader order and writes no column names.
                 string strInsert = $@"insert into TORDEREL.LuG_tbl_Mapping_KRB (Betriebsnummer, GSNummer, Bezeichnung, Ort, Strasse, PLZ)";
                 var list = CreateIvInsertList(strSql, strInsert, $"TORDEREL.LuG_tbl_Mapping_KRB");
-                // A null list means no batch was built, because the select returned no rows or
-                // failed before any batch was stored. In that case the table stays empty and the
-                // truncate result is returned.
+                // A null list means no batch was built, because the select returned no rows. In
+                // that case the table stays empty and the truncate result is returned.
                 if (list != null)
                 {
                     foreach (var strQuery in list)
@@ -557,9 +557,9 @@ namespace Torderel.Custom.Pws.LuG2LODAS.Data.IV
             }
             catch (Exception ex)
             {
-                // On a read error, the statements of the unfinished batch are dropped, while the
-                // full batches built so far are still returned.
+                // On a read error, the error is logged and passed on to the caller.
                 LoggingService.Log(LogLevelEnum.Error, "DaliDatabase.CreateInsert(...) failed : " + ex.Message);
+                throw;
             }
             finally
             {
