@@ -83,7 +83,7 @@ namespace Torderel.Custom.Pws.LuG2LODAS.Data.Lodas
                     return result;
                 }
 
-                SqlDataReader reader = GetDB.GetDataReader(stmtBuilder.ToString());
+                using (SqlDataReader reader = GetDB.GetDataReader(stmtBuilder.ToString()))
 
                 while (reader.Read())
                 {
@@ -114,6 +114,7 @@ namespace Torderel.Custom.Pws.LuG2LODAS.Data.Lodas
             }
             catch (Exception Ex)
             {
+                result.OpSucceeded = false;
                 result.ErrMsg = Ex.Message;
                 LoggingService.Log(LogLevelEnum.debug, "DBSQL_Lodas.Close() failed : " + Ex.Message);
             }
