@@ -55,6 +55,7 @@ namespace Torderel.Custom.Pws.LuG2LODAS.Data.Lodas
                 {
                     return result;
                 }
+                result = new Result(false, "");
 
                 if (sqlQuery == null)
                 {
@@ -64,23 +65,25 @@ namespace Torderel.Custom.Pws.LuG2LODAS.Data.Lodas
                     return result;
                 }
 
-                var dr = _dbFunctions.GetDataReader(sqlQuery.ToString());
-                while (dr.Read())
+                using (var dr = _dbFunctions.GetDataReader(sqlQuery.ToString()))
                 {
-                    if (DBNull.Value != dr[0] && DBNull.Value != dr[1] && DBNull.Value != dr[2])
+                    while (dr.Read())
                     {
-                        anlageDateTime = dr.GetDateTime(dr.GetOrdinal("ab#hist"));
-                        result.OpSucceeded = true;
-                        if (anlageDateTime > metaData.DateFrom)
+                        if (DBNull.Value != dr[0] && DBNull.Value != dr[1] && DBNull.Value != dr[2])
                         {
-                            exist = true;
-                            return result;
-                        }
-                        else
-                        {
-                            exist = true;
-                            anlageOK = true;
-                            return result;
+                            anlageDateTime = dr.GetDateTime(dr.GetOrdinal("ab#hist"));
+                            result.OpSucceeded = true;
+                            if (anlageDateTime > metaData.DateFrom)
+                            {
+                                exist = true;
+                                return result;
+                            }
+                            else
+                            {
+                                exist = true;
+                                anlageOK = true;
+                                return result;
+                            }
                         }
                     }
                 }
