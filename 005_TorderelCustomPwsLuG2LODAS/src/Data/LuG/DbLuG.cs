@@ -361,11 +361,11 @@ namespace Torderel.Custom.Pws.LuG2LODAS.Data.LuG
                 {
                     StringBuilder newStr = new StringBuilder();
 
-                    // Loops over the month numbers of DateFrom and DateTo only and ignores the
-                    // year. Each pass adds month - 1 months to DateFrom.
-                    for (int month = metaData.DateFrom.Month; month <= metaData.DateTo.Month; month++)
+                    // Loops over every month from DateFrom to DateTo, including across a year
+                    // end. Each pass adds month months to DateFrom.
+                    for (int month = 0; month <= (metaData.DateTo.Year - metaData.DateFrom.Year) * 12 + metaData.DateTo.Month - metaData.DateFrom.Month; month++)
                     {
-                        DateTime dateTime = metaData.DateFrom.AddMonths(month - 1);
+                        DateTime dateTime = metaData.DateFrom.AddMonths(month);
                         // <abr_date_01> becomes the first day of that month as yyyyMMdd.
                         // <abr_date> becomes its last day, taken from
                         // ControlsValidator.GetLastDay.
