@@ -169,6 +169,10 @@ namespace Torderel.Custom.Pws.LuG2LODAS.Data.LuG
 
             //For LST period
             result = GetLStDate(ref metaData);
+            if (!result.OpSucceeded)
+            {
+                return result;
+            }
 
             try
             {
