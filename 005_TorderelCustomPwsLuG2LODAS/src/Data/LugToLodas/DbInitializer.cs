@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Globalization;
 using System.Reflection;
 using System.Text;
 using De.Torderel.CPWS.Framework.Utils.Helpers;
@@ -188,6 +189,7 @@ namespace Torderel.Custom.Pws.LuG2LODAS.Data.LugToLodas
             catch (Exception e)
             {
                 LoggingService.Log(LogLevelEnum.Error, e.Message);
+                throw;
             }
         }
 
@@ -201,6 +203,7 @@ namespace Torderel.Custom.Pws.LuG2LODAS.Data.LugToLodas
             catch (Exception e)
             {
                 LoggingService.Log(LogLevelEnum.Error, e.Message);
+                throw;
             }
 
             return tempDataTable;
@@ -254,7 +257,7 @@ namespace Torderel.Custom.Pws.LuG2LODAS.Data.LugToLodas
                             }
                             else if (dataTable.Columns[i].DataType.FullName == "System.DateTime")
                             {
-                                val = $"'{Convert.ToDateTime(dataTable.Rows[z].ItemArray[i])}'";
+                                val = $"'{Convert.ToDateTime(dataTable.Rows[z].ItemArray[i]).ToString("yyyy-MM-ddTHH:mm:ss.fff", CultureInfo.InvariantCulture)}'";
                             }
                             else if (dataTable.Columns[i].DataType.FullName == "System.Double" ||
                                      dataTable.Columns[i].DataType.FullName == "System.Decimal")
