@@ -37,6 +37,7 @@ namespace Torderel.Custom.Pws.LuG2LODAS.Data.LugToLodas
             }
             catch (Exception e)
             {
+                result.ErrorMessage = "LuGToLodasDbRepository.ExecuteQuery() failed : " + e.Message;
                 LoggingService.Log(LogLevelEnum.Error, "LuGToLodasDbRepository.ExecuteQuery() failed : " + e.Message);
             }
             return result;
@@ -96,6 +97,10 @@ namespace Torderel.Custom.Pws.LuG2LODAS.Data.LugToLodas
                     if (tablename.Contains("LuG_map_"))
                     {
                         result = _db.TruncateTable("TORDEREL." + tablename);
+                        if (!result.OpSucceeded)
+                        {
+                            return result;
+                        }
                     }
                 }
                 result.OpSucceeded = true;
@@ -121,6 +126,10 @@ namespace Torderel.Custom.Pws.LuG2LODAS.Data.LugToLodas
                     if (tablename.Contains("TBL_TMP_"))
                     {
                         result = _db.TruncateTable("TORDEREL." + tablename);
+                        if (!result.OpSucceeded)
+                        {
+                            return result;
+                        }
                     }
                 }
                 result.OpSucceeded = true;
@@ -154,6 +163,10 @@ namespace Torderel.Custom.Pws.LuG2LODAS.Data.LugToLodas
                     if (deleteQuery != string.Empty)
                     {
                         result = _db.ExecuteStmt(deleteQuery);
+                        if (!result.OpSucceeded)
+                        {
+                            return result;
+                        }
                     }
                 }
                 result.OpSucceeded = true;
@@ -190,7 +203,12 @@ namespace Torderel.Custom.Pws.LuG2LODAS.Data.LugToLodas
             {
                 throw new Exception(result.ErrorMessage);
             }
-            return GetResultColumn(sqlQuery.ToString())[0];
+            var resultRow = GetResultColumn(sqlQuery.ToString());
+            if (resultRow == null || resultRow.Length == 0)
+            {
+                throw new Exception("GetLuGVersion konnte keine Version ermitteln.");
+            }
+            return resultRow[0];
         }
 
         public void UpdateStatusWorking(MetaData metaData, string dbKey, string dbPath)
@@ -251,6 +269,10 @@ namespace Torderel.Custom.Pws.LuG2LODAS.Data.LugToLodas
                 throw new Exception(result.ErrorMessage);
             }
             var resultRow = GetResultColumn(sqlQuery.ToString());
+            if (resultRow == null)
+            {
+                throw new Exception("GetBeraterMandantCurrentState konnte den Status nicht ermitteln.");
+            }
             if (resultRow.Length != 0)
             {
                 currentState = Convert.ToInt32(resultRow[0]);
@@ -262,7 +284,15 @@ namespace Torderel.Custom.Pws.LuG2LODAS.Data.LugToLodas
         {
             StringBuilder sqlQuery;
             var result = _xmlQueryProvider.GetSqlQueryFromXmlDoc(XmlFileEnum.Current, "update_Anwendung_Berater_Mandantenuebernahme_Status4", metaData, out sqlQuery);
-            ExecuteQuery(sqlQuery.ToString());
+            if (!result.OpSucceeded || sqlQuery == null)
+            {
+                throw new Exception(result.ErrorMessage);
+            }
+            result = ExecuteQuery(sqlQuery.ToString());
+            if (!result.OpSucceeded)
+            {
+                throw new Exception(result.ErrorMessage);
+            }
         }
 
         public void UpdateStatusOpen()
