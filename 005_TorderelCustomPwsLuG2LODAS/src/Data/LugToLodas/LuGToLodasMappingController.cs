@@ -105,6 +105,11 @@ namespace Torderel.Custom.Pws.LuG2LODAS.Data.LugToLodas
             var result = new Result() {OpSucceeded = false};
             warningDataTableList = null;
             var luGToLodasWarnings = new LuGToLodasWarnings();
+            if (_metaData == null)
+            {
+                result.ErrMsg = "MetaData ist nicht initialisiert!";
+                return result;
+            }
             if (_metaData.ApplyLA)
             {
                 result = luGToLodasWarnings.GetWarningDataTableList(out warningDataTableList, _metaData);
