@@ -441,9 +441,13 @@ namespace Torderel.Custom.Pws.LuG2LODAS.Data.LugToLodas
                     // Filled by GetSqlQueryFromXmlDoc through an out parameter. It stays null when
                     // no query could be built.
                     StringBuilder query2;
-                    // retVal is overwritten with the result of the XML lookup. The branch below is
-                    // chosen by whether query2 was produced, not by that result's OpSucceeded.
+                    // retVal is overwritten with the result of the XML lookup. A failed lookup ends
+                    // the run; otherwise the branch below is chosen by whether query2 was produced.
                     retVal = _xmlDataContext.GetSqlQueryFromXmlDoc("select_LST_Zeitraum_Unterschied", metaData, null, out query2);
+                    if (!retVal.OpSucceeded)
+                    {
+                        return retVal;
+                    }
                     // When no query text was returned, this check is skipped and the run goes on.
                     // The last check then replaces retVal anyway.
                     if (query2 != null)
