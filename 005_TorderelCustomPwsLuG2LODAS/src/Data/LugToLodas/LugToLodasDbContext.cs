@@ -124,7 +124,7 @@ namespace Torderel.Custom.Pws.LuG2LODAS.Data.LugToLodas
                 // position.
                 string insertQuery = string.Format("SELECT LuGBerater, LuGMandant, KK_Betriebsnummer, KK_Gesch_stellen_Nr, KK_Art, KK_Name, KK_GS_Name, KK_GF, KK_Beitragskontonummer, Zahlungsart, KK_Konto, KK_BLZ, KK_Bankname, KK_IBAN, KK_BIC, KK_IBANkorrekt, UmlageArt, VW, VB " +
                                                     "FROM         TORDEREL.LuG_qry_Map_KK_Liste " +
-                                                    "WHERE     (KK_Betriebsnummer <> 0 OR KK_Betriebsnummer IS NOT NULL) AND (KK_Gesch_stellen_Nr IS NOT NULL OR KK_Gesch_stellen_Nr <> 0) AND (LuGMandant = '{0}') AND (LuGBerater = '{1}') " +
+                                                    "WHERE     (KK_Betriebsnummer <> 0 AND KK_Betriebsnummer IS NOT NULL) AND (KK_Gesch_stellen_Nr IS NOT NULL AND KK_Gesch_stellen_Nr <> 0) AND (LuGMandant = '{0}') AND (LuGBerater = '{1}') " +
                                                     "ORDER BY LuGBerater, LuGMandant, KK_Betriebsnummer", mandant, berater);
                 // UpdateTable truncates the whole map table before inserting, so rows belonging to
                 // any other advisor or client are removed each time this runs.
@@ -155,7 +155,7 @@ namespace Torderel.Custom.Pws.LuG2LODAS.Data.LugToLodas
                 // table. DISTINCT collapses repeated wage types of one client.
                 insertQuery = string.Format("SELECT DISTINCT {0} " +
                                                     "FROM TORDEREL.LuG_qry_Map_LA_Liste " +
-                                                    "WHERE (LuGMandant = '{1}' AND LuGBerater = '{2}' AND (LuGLANummer <> 0 OR LuGLANummer IS NOT NULL)) " +
+                                                    "WHERE (LuGMandant = '{1}' AND LuGBerater = '{2}' AND (LuGLANummer <> 0 AND LuGLANummer IS NOT NULL)) " +
                                                     "ORDER BY LuGBerater, LuGMandant, LuGLANummer", LATableColumns, mandant, berater);
                 if (!UpdateTable(LAMapTable, LATableColumns, insertQuery).OpSucceeded)
                 {
@@ -175,7 +175,7 @@ namespace Torderel.Custom.Pws.LuG2LODAS.Data.LugToLodas
 
                 insertQuery = string.Format("SELECT DISTINCT {0} " +
                                                     "FROM TORDEREL.LuG_qry_Map_NBA_Liste " +
-                                                    "WHERE (LuGMandant = '{1}' AND LuGBerater = '{2}' AND (LuGNBANummer <> 0 OR LuGNBANummer IS NOT NULL)) " +
+                                                    "WHERE (LuGMandant = '{1}' AND LuGBerater = '{2}' AND (LuGNBANummer <> 0 AND LuGNBANummer IS NOT NULL)) " +
                                                     "ORDER BY LuGBerater, LuGMandant, LuGNBANummer", NBATableColumns, mandant, berater);
                 if (!UpdateTable(NBAMapTable, NBATableColumns, insertQuery).OpSucceeded)
                 {
@@ -195,7 +195,7 @@ namespace Torderel.Custom.Pws.LuG2LODAS.Data.LugToLodas
                 // lists must be kept in the same order by hand.
                 insertQuery = string.Format("SELECT DISTINCT  LuGBerater, LuGMandant, BAVName, Vertragsart " +
                                              "FROM TORDEREL.LuG_qry_Map_BAV_Liste " +
-                                             "WHERE (LuGMandant = '{0}' AND LuGBerater = '{1}' AND (Vertragsart <> 0 OR Vertragsart IS NOT NULL)) " +
+                                             "WHERE (LuGMandant = '{0}' AND LuGBerater = '{1}' AND (Vertragsart <> 0 AND Vertragsart IS NOT NULL)) " +
                                              "ORDER BY LuGBerater, LuGMandant, Vertragsart ", mandant, berater);
                 if (!UpdateTable(BAVMapTable, BAVTableColumns, insertQuery).OpSucceeded)
                 {
@@ -260,11 +260,15 @@ namespace Torderel.Custom.Pws.LuG2LODAS.Data.LugToLodas
                 // three rows of the first statement, giving three editable rows.
                 if (TBL_TMP_MDT_AZK.Rows.Count != 0)
                 {
-                    ExecuteQuery(insertQuery);
+                    result = ExecuteQuery(insertQuery);
+                    if (!result.OpSucceeded)
+                        return result;
                 }
                 if (TBL_TMP_MDT_FIRMENWAGEN.Rows.Count != 0)
                 {
-                    ExecuteQuery(insertQuery1);
+                    result = ExecuteQuery(insertQuery1);
+                    if (!result.OpSucceeded)
+                        return result;
                 }
 
 
@@ -380,6 +384,7 @@ namespace Torderel.Custom.Pws.LuG2LODAS.Data.LugToLodas
             {
 
                 #region TRUNCATE TEMP TABLES
+                Result failedResult = null;
                 //Temp-Tabellen in der Datenbank.
                 string sqlQuery = string.Format("SELECT table_name as Name FROM INFORMATION_SCHEMA.TABLES where TABLE_TYPE = 'BASE TABLE'");
                 DataTable tableNames = _db.GetDataTable(sqlQuery);
@@ -394,13 +399,17 @@ namespace Torderel.Custom.Pws.LuG2LODAS.Data.LugToLodas
                         // INFORMATION_SCHEMA returns bare table names, so the schema prefix has to
                         // be added before truncating.
                         result = _db.TruncateTable("TORDEREL." + tableName);
+                        if (!result.OpSucceeded)
+                            failedResult = result;
                     }
                 }
 
                 #endregion TRUNCATE TEMP TABLES
 
-                // The flag is set here whatever the individual TruncateTable results were; only an
-                // exception reaches the catch and yields false.
+                // A failed TruncateTable result is returned after all tables were tried; otherwise
+                // the flag is set here.
+                if (null != failedResult)
+                    return failedResult;
                 result.OpSucceeded = true;
             }
             catch (Exception ex)
@@ -428,6 +437,7 @@ namespace Torderel.Custom.Pws.LuG2LODAS.Data.LugToLodas
                 DataTable tableNames = _db.GetDataTable(sqlQuery);
                 string tableName = "";
                 string deleteQuery = "";
+                Result failedResult = null;
                 for (int i = 0; i < tableNames.Rows.Count; i++)
                 {
                     deleteQuery = "";
@@ -448,13 +458,17 @@ namespace Torderel.Custom.Pws.LuG2LODAS.Data.LugToLodas
                     if ("" != deleteQuery)
                     {
                         result = _db.ExecuteStmt(deleteQuery);
+                        if (!result.OpSucceeded)
+                            failedResult = result;
                     }
                 }
 
                 #endregion TRUNCATE TEMP TABLES
 
-                // As in TruncateTempTables, the flag ends true after the loop whatever each
-                // ExecuteStmt returned.
+                // As in TruncateTempTables, a failed ExecuteStmt result is returned after all
+                // tables were tried; otherwise the flag ends true.
+                if (null != failedResult)
+                    return failedResult;
                 result.OpSucceeded = true;
             }
             catch (Exception ex)
@@ -526,14 +540,15 @@ namespace Torderel.Custom.Pws.LuG2LODAS.Data.LugToLodas
                 // become one. A listed name missing from the source table makes it throw.
                 DataTable dataTable = dv.ToTable(sourceDataTable.TableName, true, largeMappingColumns);
 
-                // rowExist is never reset, so once any cell has held a value, every later row is
-                // added too, even an entirely empty one.
+                // rowExist is reset for each row, so a row is added only when one of its own
+                // cells holds a value.
                 Boolean rowExist = false;
 
                 for (int row = 0; row < dataTable.Rows.Count; row++)
                 {
 
                     int countColumn = 0;
+                    rowExist = false;
                     DataRow newRow = createMappingTable.NewRow();
                     // countColumn rises in step with column, so both index the same field in the
                     // new row and in the source row.
