@@ -102,8 +102,8 @@ namespace Torderel.Custom.Pws.LuG2LODAS.Data.LugToLodas
                 {
                     // Vorbelegungen aus vorheriger Version aus der DB im Dump speichern
                     _kkTemplate = GetDataTable("select_KK_Vorbelegung");
-                    // GetDataTable logs its own errors and returns an empty table, so one failing
-                    // select leaves that snapshot empty instead of stopping the others.
+                    // GetDataTable logs its own errors and rethrows them, so one failing select
+                    // stops the comparison before a version change is reported.
                     _kkTemplateSave = GetDataTable("select_KK_Speicherung");
                     _laTemplate = GetDataTable("select_LA_Vorbelegung");
                     _laTemplateSave = GetDataTable("select_LA_Speicherung");
@@ -130,7 +130,7 @@ namespace Torderel.Custom.Pws.LuG2LODAS.Data.LugToLodas
             {
                 // Runs on every path, including the early return after SetDbVersion. Nulling the
                 // field makes the next method create a new context.
-                _lugToLodasDbContext.Close();
+                if (_lugToLodasDbContext != null) { _lugToLodasDbContext.Close(); }
                 _lugToLodasDbContext = null;
             }
             return result;
@@ -297,7 +297,7 @@ namespace Torderel.Custom.Pws.LuG2LODAS.Data.LugToLodas
 
         #region Private Methods
         /// <summary>
-        /// Returns an empty DataTable, never an exception, when the lookup or the query fails. It
+        /// Logs and rethrows when the lookup or the query fails. It
         /// leaves the context open; the calling public method closes it.
         /// </summary>
         private static DataTable GetDataTable(string stmtTag)
@@ -326,6 +326,7 @@ namespace Torderel.Custom.Pws.LuG2LODAS.Data.LugToLodas
             catch (Exception exception)
             {
                 LoggingService.Log(LogLevelEnum.LogLevel_Error, exception.Message);
+                throw new Exception(exception.Message, exception);
             }
 
             return dataTable;
@@ -391,10 +392,10 @@ namespace Torderel.Custom.Pws.LuG2LODAS.Data.LugToLodas
                                 }
                                 else if ((dataTable.Columns[j].DataType.FullName == "System.DateTime"))
                                 {
-                                    // The date is converted to text with the current culture's
-                                    // default format and quoted, so the literal depends on the
+                                    // The date is converted to ISO 8601 text with the invariant
+                                    // culture and quoted, so the literal does not depend on the
                                     // thread culture.
-                                    tmpValue = string.Format("'{0}'", Convert.ToDateTime(dataTable.Rows[i].ItemArray[j]));
+                                    tmpValue = string.Format("'{0}'", Convert.ToDateTime(dataTable.Rows[i].ItemArray[j]).ToString("yyyy-MM-ddTHH:mm:ss.fff", System.Globalization.CultureInfo.InvariantCulture));
                                 }
                                 else if ((dataTable.Columns[j].DataType.FullName == "System.Double") || (dataTable.Columns[j].DataType.FullName == "System.Decimal"))
                                 {
