@@ -199,7 +199,7 @@ namespace Torderel.Custom.Pws.LuG2LODAS.Presentation.Forms
                     // closed. The first column of the result row then selects which cleanup runs.
                     scriptResult = _xmlQueryProvider.GetSqlQueryFromXmlDoc(XmlFileEnum.Current, "select_Anwendung_Berater_Mandantenuebernahme_Status_DBKey_DBPfad", metadata, out var sqlQuery);
                     // A failed template lookup and a null query both throw, ending in the catch
-                    // block with the form still hidden.
+                    // block, which shows the form again.
                     if (!scriptResult.OpSucceeded)
                     {
                         throw new Exception(scriptResult.ErrorMessage);
@@ -259,6 +259,7 @@ namespace Torderel.Custom.Pws.LuG2LODAS.Presentation.Forms
             }
             catch (Exception ex)
             {
+                Visible = true;
                 LoggingService.Log(LogLevelEnum.Error, "FrmConsultClientSelect.ButtonRzStautsAbrufen_Click(...) failed : " + ex.Message);
                 MessageBox.Show(XmlErrorMessageTranslator.GetMessageValue("027"), XmlErrorMessageTranslator.GetMessageCaption("027") + ex.Message, MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
@@ -683,7 +684,7 @@ namespace Torderel.Custom.Pws.LuG2LODAS.Presentation.Forms
             catch (TorderelSqlConnectionException ex)
             {
                 // Wrong credentials are reported as 603 and end the run. Any other connection
-                // error code is raised again as a new exception on the worker task.
+                // error code is logged and reported as 604.
                 if (ex.ErrorCode == TorderelSqlConnectionException.TorderelSqlConnectionManagerError.WrongUserCredentials)
                 {
                     var wrongCredentials = new Result(false, "603");
@@ -692,7 +693,9 @@ namespace Torderel.Custom.Pws.LuG2LODAS.Presentation.Forms
                     return;
                 }
 
-                throw new TorderelSqlConnectionException(ex.ErrorCode);
+                LoggingService.Log(LogLevelEnum.Error, ex.Message);
+                PostErrorResult(new Result(false, "604"));
+                return;
             }
             catch (Exception ex)
             {
@@ -1626,7 +1629,7 @@ namespace Torderel.Custom.Pws.LuG2LODAS.Presentation.Forms
                     var operationResult = _xmlQueryProvider.GetSqlQueryFromXmlDoc(XmlFileEnum.Current, "select_Anwendung_Berater_Mandantenuebernahme_Brt_Mdt_All",
                                 null
                                 , out var sqlQuery);
-                    if (!operationResult.OpSucceeded && sqlQuery == null)
+                    if (!operationResult.OpSucceeded || sqlQuery == null)
                     {
                         throw new Exception(operationResult.ErrorMessage);
                     }
