@@ -224,6 +224,7 @@ namespace Torderel.Custom.Pws.LuG2LODAS.Presentation.UserControls
       }
       catch (Exception ex)
       {
+        r.OpSucceeded = false;
         r.ErrorMessage = ex.Message;
         LoggingService.Log(LogLevelEnum.Error, "ValidateDataGrid (DataGridViewRow row): " + ex.Message);
       }
