@@ -349,8 +349,8 @@ namespace Torderel.Custom.Pws.LuG2LODAS.Business
                 // Fuellen der KK Tabelle
                 var selectStr = "SELECT LuGBerater, LuGMandant, KK_Betriebsnummer, KK_Gesch_stellen_Nr, KK_Art, KK_Name, KK_GS_Name, KK_GF, KK_Beitragskontonummer, Zahlungsart, KK_Konto, KK_BLZ, KK_Bankname, KK_IBAN, KK_BIC, KK_IBANkorrekt, UmlageArt, VW, VB " 
                                 + "FROM         TORDEREL.LuG_qry_Map_KK_Liste " 
-                                + "WHERE     (KK_Betriebsnummer <> 0 OR KK_Betriebsnummer IS NOT NULL) AND (KK_Gesch_stellen_Nr IS NOT NULL " 
-                                + $"OR KK_Gesch_stellen_Nr <> 0) AND (LuGMandant = '{mandant}') AND (LuGBerater = '{berater}') "
+                                + "WHERE     (KK_Betriebsnummer <> 0 AND KK_Betriebsnummer IS NOT NULL) AND (KK_Gesch_stellen_Nr IS NOT NULL " 
+                                + $"AND KK_Gesch_stellen_Nr <> 0) AND (LuGMandant = '{mandant}') AND (LuGBerater = '{berater}') "
                                 + "ORDER BY LuGBerater, LuGMandant, KK_Betriebsnummer";
                 // The mandant and berater values go into the filter as quoted literals. For
                 // example, mandant 12 and berater 3456 give "LuGMandant = '12' AND LuGBerater =
@@ -390,7 +390,7 @@ namespace Torderel.Custom.Pws.LuG2LODAS.Business
                 // Fuellen der LA Tabelle
                 selectStr = 
                 $"SELECT DISTINCT {LATableColumns} FROM TORDEREL.LuG_qry_Map_LA_Liste WHERE (LuGMandant = '{mandant}' AND LuGBerater = '{berater}' " +
-                            "AND (LuGLANummer <> 0 OR LuGLANummer IS NOT NULL)) ORDER BY LuGBerater, LuGMandant, LuGLANummer";
+                            "AND (LuGLANummer <> 0 AND LuGLANummer IS NOT NULL)) ORDER BY LuGBerater, LuGMandant, LuGLANummer";
                 // SELECT DISTINCT keeps each combination of the four columns only once in the LA
                 // map table before the grid reads it.
                 if (!UpdateTemplateTable(LAMapTable, LATableColumns, selectStr).OpSucceeded) { return result; }
@@ -417,7 +417,7 @@ namespace Torderel.Custom.Pws.LuG2LODAS.Business
                 // Fuellen der NBA Tabelle
                 selectStr = 
                 $"SELECT DISTINCT {NBATableColumns} FROM TORDEREL.LuG_qry_Map_NBA_Liste WHERE (LuGMandant = '{mandant}' AND LuGBerater = '{berater}' " +
-                            "AND (LuGNBANummer <> 0 OR LuGNBANummer IS NOT NULL)) ORDER BY LuGBerater, LuGMandant, LuGNBANummer";
+                            "AND (LuGNBANummer <> 0 AND LuGNBANummer IS NOT NULL)) ORDER BY LuGBerater, LuGMandant, LuGNBANummer";
                 // This follows the same truncate-and-copy pattern for NBA, filtered by the same
                 // mandant and berater literals, and stops the method if the copy fails.
                 if (!UpdateTemplateTable(NBAMapTable, NBATableColumns, selectStr).OpSucceeded) { return result; }
@@ -447,7 +447,7 @@ namespace Torderel.Custom.Pws.LuG2LODAS.Business
                 // Fuellen der BAV Tabelle
                 selectStr =
                 $"SELECT DISTINCT  {BAVTableColumns} FROM TORDEREL.LuG_qry_Map_BAV_Liste WHERE (LuGMandant = '{mandant}' AND LuGBerater = '{berater}' " +
-                            "AND (Vertragsart <> 0 OR Vertragsart IS NOT NULL)) ORDER BY LuGBerater, LuGMandant, Vertragsart ";
+                            "AND (Vertragsart <> 0 AND Vertragsart IS NOT NULL)) ORDER BY LuGBerater, LuGMandant, Vertragsart ";
 
                 // BAV rows are filtered and sorted by Vertragsart. Vertragsart is not part of the
                 // grid select below.
