@@ -1,5 +1,5 @@
 /*
- * Tests of the mapping dialog's jobs (issue 7), through the project's own classes in the order
+ * Tests of the mapping dialog's jobs, through the project's own classes in the order
  * FrmMapping joins them: the LuG side (LuGDbProvider, LuGToLodasDbRepository, LuGTVFDataManager),
  * the LODAS check (LodasDataProvider), the five grids with saving and loading a mapping
  * (TemplateDataRepository and the DB_Current.xml tags of FrmMapping), then the validation rules

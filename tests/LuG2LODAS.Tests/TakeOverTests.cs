@@ -1,5 +1,5 @@
 /*
- * Tests of the take-over (issue 8): the sample backup of client 10001 is staged in the work database
+ * Tests of the take-over: the sample backup of client 10001 is staged in the work database
  * as the program does it (work database from the schema and the mapping script, LuG database
  * unpacked and filled from the shuttle file, LuG functions into TBL_TMP_*), then converted into
  * LODAS tables, written as LODAS import files and read by the LODAS import interface (stand-in).

@@ -104,7 +104,7 @@ namespace Torderel.Custom.Pws.LuG2LODAS.Presentation.Forms
 
             btnSpeichern = new Button { Text = "Speichern", Location = new Point(445, 542), Size = new Size(100, 26) };
             btnSpeichern.Click += ButtonSpeichern_Click;
-            // The place of the take-over (issue 8): validates, then StartTakeOver.
+            // The place of the take-over: validates, then StartTakeOver.
             btnUebernahme = new Button { Text = "Übernahme starten", Location = new Point(555, 542), Size = new Size(140, 26) };
             btnUebernahme.Click += ButtonUebernahme_Click;
             var btnAbbrechen = new Button { Text = "Abbrechen", Location = new Point(705, 542), Size = new Size(105, 26), DialogResult = DialogResult.Cancel };
