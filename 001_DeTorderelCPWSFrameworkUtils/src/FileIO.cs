@@ -363,7 +363,6 @@ namespace De.Torderel.CPWS.Framework.Utils
                     {
                         // oldname Backup01_001.txt --> newname Backup01_002.txt
                         int iTemp = strFilePath.Length - Path.GetExtension(strFilePath).Length;
-                        string strTemp = strFilePath.Substring(iTemp - 5, 5);
                         strFilePath = strFilePath.Remove(iTemp - 5, 5).Insert(iTemp - 5, string.Format("({0:000})", iName));
                         LoggingService.Log(LogLevelEnum.SuccessAudit, "FileIO CheckFile: File has been renamed to " + strFilePath);
                     }

@@ -412,7 +412,7 @@ namespace De.Torderel.CPWS.Framework.Utils.Files
 		public static string CheckFilePath(string strFilePath)
 		{
 			bool bCheckIteration = true;
-			int iTempIntVar = 0;
+			int iCounter = 0;
 
 			while (bCheckIteration)
 			{
@@ -422,16 +422,15 @@ namespace De.Torderel.CPWS.Framework.Utils.Files
 					// "C:\a\report(001).txt". If that exists too, the second pass takes the five
 					// characters before ".txt", "(001)", and replaces them with "(002)", and so on
 					// until File.Exists is false.
-					iTempIntVar++;
+					iCounter++;
 
-					if (iTempIntVar > 1)
+					if (iCounter > 1)
 					{
 						// From the second pass on, the name already ends in a five-character
 						// counter, which is why exactly five characters before the extension are
 						// swapped.
-						int fE = strFilePath.Length - Path.GetExtension(strFilePath).Length;
-						string fNO = strFilePath.Substring(fE - 5, 5);
-						strFilePath = strFilePath.Substring(0, fE - 5) + $"({iTempIntVar:000})" + strFilePath.Substring(fE);
+						int iExtensionStart = strFilePath.Length - Path.GetExtension(strFilePath).Length;
+						strFilePath = strFilePath.Substring(0, iExtensionStart - 5) + $"({iCounter:000})" + strFilePath.Substring(iExtensionStart);
 
 						LoggingService.Log(LogLevelEnum.SuccessAudit, "FileIO CheckFile: File has been renamed to " + strFilePath);
 					}
@@ -439,7 +438,7 @@ namespace De.Torderel.CPWS.Framework.Utils.Files
 					{
 						// First pass: the counter is appended to the name without its extension,
 						// and the folder and extension are put back around it.
-						strFilePath = $"{Path.GetDirectoryName(strFilePath)}\\{Path.GetFileNameWithoutExtension(strFilePath)}({iTempIntVar:000}){Path.GetExtension(strFilePath)}";
+						strFilePath = $"{Path.GetDirectoryName(strFilePath)}\\{Path.GetFileNameWithoutExtension(strFilePath)}({iCounter:000}){Path.GetExtension(strFilePath)}";
 					}
 				}
 				else
