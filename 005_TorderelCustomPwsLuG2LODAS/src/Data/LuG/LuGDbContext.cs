@@ -398,8 +398,8 @@ namespace Torderel.Custom.Pws.LuG2LODAS.Data.LuG
 
                     var lastMonth = metaData.DateTo.Month;
 
-                    var magicNumber = dbValues[0];
-                    if (magicNumber == "vjhl")
+                    var vonBis = dbValues[0];
+                    if (vonBis == "vjhl")
                     {
                         if (1 == firstDate.Month || 2 == firstDate.Month || 3 == firstDate.Month)
                         {
@@ -418,7 +418,7 @@ namespace Torderel.Custom.Pws.LuG2LODAS.Data.LuG
                             firstMonth = 10;
                         }
                     }
-                    else if (magicNumber == "jhl")
+                    else if (vonBis == "jhl")
                     {
                         firstMonth = 1;
                     }
