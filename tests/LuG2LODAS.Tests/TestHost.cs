@@ -112,6 +112,18 @@ namespace LuG2LODAS.Tests
 
         public void Dispose()
         {
+            // The computing-centre stand-in writes into the host folder after FV has ended (the
+            // folder's postprocessing.log, then centre.log): the folder goes only after that.
+            var centreLog = Path.Combine(Root, "CC", "centre.log");
+            for (int i = 0; i < 600 && File.Exists(centreLog); i++)
+            {
+                var lines = File.ReadAllLines(centreLog);
+                if (lines.Count(l => l.Contains(": starting ")) == lines.Count(l => l.Contains("post-processing task ended")))
+                {
+                    break;
+                }
+                System.Threading.Thread.Sleep(100);
+            }
             Torderel.Custom.Pws.LuG2LODAS.Common.CloseWorkDb();
             System.Data.SqlClient.SqlConnection.ClearAllPools();
             try { Directory.Delete(Root, true); } catch (IOException) { }
