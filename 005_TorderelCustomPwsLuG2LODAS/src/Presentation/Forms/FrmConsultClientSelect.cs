@@ -681,25 +681,18 @@ namespace Torderel.Custom.Pws.LuG2LODAS.Presentation.Forms
                 // status update at the end.
                 dbFunctions = new DBFunctions(DBAccess.GetConnectionAdmin(mandantDbFile, out serverInstanceAdmin));
             }
-            catch (TorderelSqlConnectionException ex)
+            catch (TorderelSqlConnectionException ex) when (ex.ErrorCode == TorderelSqlConnectionException.TorderelSqlConnectionManagerError.WrongUserCredentials)
             {
-                // Wrong credentials are reported as 603 and end the run. Any other connection
-                // error code is logged and reported as 604.
-                if (ex.ErrorCode == TorderelSqlConnectionException.TorderelSqlConnectionManagerError.WrongUserCredentials)
-                {
-                    var wrongCredentials = new Result(false, "603");
-                    PostErrorResult(wrongCredentials);
-                    LoggingService.Log(LogLevelEnum.Error, ex.Message);
-                    return;
-                }
-
+                // Wrong credentials are reported as 603 and end the run.
+                var wrongCredentials = new Result(false, "603");
+                PostErrorResult(wrongCredentials);
                 LoggingService.Log(LogLevelEnum.Error, ex.Message);
-                PostErrorResult(new Result(false, "604"));
                 return;
             }
             catch (Exception ex)
             {
-                // Any other failure to connect is logged with its stack trace and reported as 604.
+                // Any other failure to connect, another connection error code included, is logged
+                // with its stack trace and reported as 604.
                 LoggingService.Log(LogLevelEnum.Error, ex.Message + Environment.NewLine + ex.StackTrace);
                 Result conFailResult = new Result(false, "604");
                 PostErrorResult(conFailResult);
