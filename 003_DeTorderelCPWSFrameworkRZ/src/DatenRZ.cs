@@ -765,15 +765,16 @@ namespace De.Torderel.CPWS.Framework.RZ
 
 			Result opRes = new Result(false, string.Empty);
 
-			// _chFirstSep is a static member of DatenRZAbstract, so this choice stays in effect
-			// for later calls of the other overloads too.
+			// The choice holds for this call alone: _chFirstSep is a static member of
+			// DatenRZAbstract, shared by the other overloads and by other threads.
+			char chFirstSep;
 			if (bUseBUH1Separator)
 			{
-				_chFirstSep = '\u0018';
+				chFirstSep = '\u0018';
 			}
 			else
 			{
-				_chFirstSep = '?';
+				chFirstSep = '?';
 			}
 
 			try
@@ -808,7 +809,7 @@ namespace De.Torderel.CPWS.Framework.RZ
 				{
 					strDaten = memStrR.ReadToEnd();
 
-					if (!strDaten.Contains(_chFirstSep))
+					if (!strDaten.Contains(chFirstSep))
 					{
 						// Format nicht korrekt
 						throw new DatenRZException("Daten haben fehlerhaftes Format!");
@@ -833,7 +834,7 @@ namespace De.Torderel.CPWS.Framework.RZ
 				chkDaten.Get(0);
 				while (chkDaten.Remaining > 0)
 				{
-					string strZeile = chkDaten.Get(DatenRZAbstract._chFirstSep);
+					string strZeile = chkDaten.Get(chFirstSep);
 					if (!strZeile.Contains('ý'))
 					{
 						// Format nicht korrekt

@@ -148,6 +148,20 @@ namespace LuG2LODAS.Tests
         }
 
         [Fact]
+        public void TheBuh1SeparatorHoldsForItsOwnCallOnly()
+        {
+            var daten = new DalmDaten(_config, _db, _host.Root);
+            var win1252 = Encoding.GetEncoding(1252);
+            var rc = daten.SaveData(win1252.GetBytes("PNRÿ1001úNAMÿMeierý\x18"), true, true);
+            Assert.True(rc.OpSucceeded, rc.ErrorMessage);
+
+            rc = daten.SaveData(win1252.GetBytes("PNRÿ1002úNAMÿMüllerý?"));
+
+            Assert.True(rc.OpSucceeded, rc.ErrorMessage);
+            Assert.Equal(new[] { "1002" }, _db.GetResultColumn("SELECT Personalnummer FROM TORDEREL.DALM_Lohn"));
+        }
+
+        [Fact]
         public void AReplyFileStoredWithAnotherKeyIsNotImported()
         {
             var replyFile = Path.Combine(_host.Root, "antwort.txt");

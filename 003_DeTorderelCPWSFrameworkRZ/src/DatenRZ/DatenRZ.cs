@@ -914,16 +914,17 @@ namespace De.Torderel.CPWS.Framework.RZ.DatenRZ
             LoggingService.Log(LogLevelEnum.Debug, "Employee Daten: save data");
             Result rc = new Result(false, string.Empty);
 
-            // bUseBUH1Separator selects '\x18', otherwise '?' is used; the choice stays in
-            // _chFirstSep, so later calls of the other overloads split on the same character until
-            // this method sets it again.
+            // bUseBUH1Separator selects '\x18', otherwise '?' is used; the choice holds for this
+            // call alone, so the shared _chFirstSep of the other overloads and of other threads
+            // stays as it is.
+            char chFirstSep;
             if (bUseBUH1Separator)
             {
-                _chFirstSep = '\x18';
+                chFirstSep = '\x18';
             }
             else
             {
-                _chFirstSep = '?';
+                chFirstSep = '?';
             }
 
             try
@@ -954,7 +955,7 @@ namespace De.Torderel.CPWS.Framework.RZ.DatenRZ
                     outString = sr.ReadToEnd();
                     // Checked against the separator just chosen, so data written with the other
                     // separator is rejected here.
-                    if (!outString.Contains(_chFirstSep))
+                    if (!outString.Contains(chFirstSep))
                     {
                         throw new DatenRZException("Daten haben fehlerhaftes Format!");
                     }
@@ -976,7 +977,7 @@ namespace De.Torderel.CPWS.Framework.RZ.DatenRZ
                 {
                     // From here on the parsing matches the other overloads: four levels, tokens
                     // paired into key and value, one group of rows per second-level piece.
-                    string strTemp = chunk.Get(_chFirstSep);
+                    string strTemp = chunk.Get(chFirstSep);
                     if (!strTemp.Contains('ý'))
                     {
                         throw new DatenRZException("Daten haben fehlerhaftes Format!");
