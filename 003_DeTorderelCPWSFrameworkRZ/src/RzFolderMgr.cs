@@ -358,10 +358,10 @@ namespace De.Torderel.CPWS.Framework.RZ
             // we watch the parent directory of the target directory
             string targetDir = this._rzFolder.CustomProperties["SIHODestDirectory"];
             // The watched path is the target directory with the name of its last segment removed.
-            // For C:\data\out the name is out, and the path becomes C:\data\. Replace removes
-            // every occurrence of that name in the string, not only the last one.
+            // For C:\data\out the name is out, and the path becomes C:\data\. Only the last
+            // occurrence of that name goes, so C:\out\out becomes C:\out\.
             string folder = new DirectoryInfo(targetDir).Name;
-            string dir = targetDir.Replace(folder, string.Empty);
+            string dir = targetDir.Remove(targetDir.LastIndexOf(folder), folder.Length);
 
             this._fsw.Path = dir;
 

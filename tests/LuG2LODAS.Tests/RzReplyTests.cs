@@ -1,7 +1,7 @@
 /*
  * Tests of the RZ library's reply jobs: a DALM reply that FV stores from the RZ store is read by
  * FvImportAdapter and DatenRZ.SaveData into a database table; the progress watcher reports the
- * progress of a folder in the communication centre.
+ * progress of a folder in the communication centre; the file watcher reports a reply note.
  */
 using System;
 using System.Collections.Generic;
@@ -159,6 +159,25 @@ namespace LuG2LODAS.Tests
 
             Assert.True(rc.OpSucceeded, rc.ErrorMessage);
             Assert.Equal(new[] { "1002" }, _db.GetResultColumn("SELECT Personalnummer FROM TORDEREL.DALM_Lohn"));
+        }
+
+        [Fact]
+        public void TheReplyWatcherWatchesTheFolderAboveTheReplyFolderWhoseNameStandsEarlierInThePath()
+        {
+            var zielDir = Path.Combine(_host.Root, "1234567_10001", "SIHOResponse", "1234567_10001");
+            Directory.CreateDirectory(zielDir);
+            var definition = Path.Combine(_host.Root, "RZQueryDALM.xml");
+            File.WriteAllText(definition, DalmTemplate);
+            var mgr = new RzFolderMgr();
+            Assert.True(mgr.InitRzFolder(definition));
+            mgr.CurrentRzFolder.CustomProperties["SIHODestDirectory"] = zielDir;
+            var gemeldet = new ManualResetEventSlim();
+            mgr.StartFileSystemWatcher((sender, e) => gemeldet.Set());
+
+            File.WriteAllText(Path.Combine(Path.GetDirectoryName(zielDir), "receive_1.cpws"), "x");
+
+            Assert.True(gemeldet.Wait(TimeSpan.FromSeconds(10)));
+            mgr.StopFileSystemWatcher();
         }
 
         [Fact]

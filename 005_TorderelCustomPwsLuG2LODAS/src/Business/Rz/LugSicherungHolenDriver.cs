@@ -205,11 +205,12 @@ namespace Torderel.Custom.Pws.LuG2LODAS.Business.Rz
                     this._rzData.RzFldMgr.StartFileSystemWatcher(this.FileFoundCallback);
                 }
                 // Removing the folder name leaves the parent path with its trailing separator,
-                // e.g. X\0001234_00056 becomes X\; Dictionary.Add throws if that key is already
-                // present, so a second request for the same base directory on one instance fails
-                // here.
+                // e.g. X\0001234_00056 becomes X\, the path that StartFileSystemWatcher watches;
+                // only the last occurrence of the name goes, as there. Dictionary.Add throws if
+                // that key is already present, so a second request for the same base directory on
+                // one instance fails here.
                 var direcoryName = new DirectoryInfo(sihoResponseDir).Name;
-                var mkey = sihoResponseDir.Replace(direcoryName, string.Empty);
+                var mkey = sihoResponseDir.Remove(sihoResponseDir.LastIndexOf(direcoryName), direcoryName.Length);
                 this._dictionaryData.Add(mkey, this._rzData);
 
                 this.RaiseRzDataInfo(20, "Abruf der Sicherung aus dem Rechenzentrum...", "", this._currentState);
