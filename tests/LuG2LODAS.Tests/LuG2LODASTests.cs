@@ -155,6 +155,8 @@ namespace LuG2LODAS.Tests
             Assert.True(fetch.Join(TimeSpan.FromSeconds(30)), "polling does not end");
             Assert.Contains(LugSicherungState.Successful, states);
             Assert.DoesNotContain(LugSicherungState.Canceled, states);
+            // the polling, which ends after the reply, reports no state over the reply's
+            Assert.Equal(LugSicherungState.Successful, states.Last());
             var sihoDir = Common.DirectoryPaths.SIHOResponseDirectory;
             Assert.True(File.Exists(Path.Combine(sihoDir, "1234567_10001", "SIHO.dvsdpws")));
             Assert.Single(Directory.GetFiles(sihoDir, "receive_*.cpws"));

@@ -58,7 +58,7 @@ namespace Torderel.Custom.Pws.LuG2LODAS.Business.Rz
         private readonly Dictionary<string, DatenRZ> _dictionaryData;
         /// <summary>
         /// Paths whose reply has already been handled, so later events from the same watcher are
-        /// ignored.
+        /// ignored and the polling reports nothing more.
         /// </summary>
         private readonly List<string> _listFinishedRzFolderManagers;
         /// <summary>
@@ -262,40 +262,54 @@ namespace Torderel.Custom.Pws.LuG2LODAS.Business.Rz
                     rzData.RzFldMgr.UpdateRzStateAndCurrentProgress(Globals.CCManager, rzData.RzFldMgr.CreateContext());
                     Thread.Sleep(5000);
                     timer += 5000;
-                    this._currentState = LugSicherungState.InProgress;
-                    this.RaiseRzDataInfo(30, null, "", this._currentState);
+                    // Once FileFoundCallback has taken the reply on the watcher's thread, its
+                    // states stand and polling reports nothing more; the check and the report are
+                    // one step under the lock that the callback marks the reply with.
+                    lock (this._listFinishedRzFolderManagers)
+                    {
+                        if (this._listFinishedRzFolderManagers.Count > 0)
+                            return;
+                        this._currentState = LugSicherungState.InProgress;
+                        this.RaiseRzDataInfo(30, null, "", this._currentState);
+                    }
                     currentRzFolderState = rzData.RzFldMgr.CurrentRzFolder.State;
                 }
-                this.RaiseRzDataInfo(35, null, "", this._currentState);
-                // A timer of 180000 or more is recorded as 0, anything less as 1.
-                rzData.Abfragezustand = (timer >= MAX_TIMER) ? 0 : 1;
-                // The error flag takes precedence: a flagged folder reports 028 even when time
-                // also ran out.
-                if (folder.FolderErrorFlag.ToString() == "NoError")
+                // Same as in the loop: a reply already taken keeps the callback's states.
+                lock (this._listFinishedRzFolderManagers)
                 {
-                    // On timeout the watcher is stopped, so FileFoundCallback can no longer
-                    // complete this run.
-                    if (rzData.Abfragezustand == 0)
+                    if (this._listFinishedRzFolderManagers.Count > 0)
+                        return;
+                    this.RaiseRzDataInfo(35, null, "", this._currentState);
+                    // A timer of 180000 or more is recorded as 0, anything less as 1.
+                    rzData.Abfragezustand = (timer >= MAX_TIMER) ? 0 : 1;
+                    // The error flag takes precedence: a flagged folder reports 028 even when time
+                    // also ran out.
+                    if (folder.FolderErrorFlag.ToString() == "NoError")
                     {
-                        rzData.RzFldMgr.StopFileSystemWatcher();
-                        this._currentState = LugSicherungState.Error;
-                        // "LuGsql - Abfrage des RZ nicht erfolgreich! (Timeout)"
-                        this.RaiseRzDataInfo(0, null, "029", this._currentState);
+                        // On timeout the watcher is stopped, so FileFoundCallback can no longer
+                        // complete this run.
+                        if (rzData.Abfragezustand == 0)
+                        {
+                            rzData.RzFldMgr.StopFileSystemWatcher();
+                            this._currentState = LugSicherungState.Error;
+                            // "LuGsql - Abfrage des RZ nicht erfolgreich! (Timeout)"
+                            this.RaiseRzDataInfo(0, null, "029", this._currentState);
+                        }
+                        else
+                        {
+                            // Reaching a waiting or stored state only keeps the run in progress;
+                            // Completed is set later by FileFoundCallback.
+                            this._currentState = LugSicherungState.InProgress;
+                            this.RaiseRzDataInfo(40, null, "", this._currentState);
+                        }
                     }
                     else
                     {
-                        // Reaching a waiting or stored state only keeps the run in progress;
-                        // Completed is set later by FileFoundCallback.
-                        this._currentState = LugSicherungState.InProgress;
-                        this.RaiseRzDataInfo(40, null, "", this._currentState);
+                        rzData.RzFldMgr.StopFileSystemWatcher();
+                        this._currentState = LugSicherungState.Error;
+                        // "LuGsql - Abfrage des RZ nicht erfolgreich!"
+                        this.RaiseRzDataInfo(0, null, "028", this._currentState);
                     }
-                }
-                else
-                {
-                    rzData.RzFldMgr.StopFileSystemWatcher();
-                    this._currentState = LugSicherungState.Error;
-                    // "LuGsql - Abfrage des RZ nicht erfolgreich!"
-                    this.RaiseRzDataInfo(0, null, "028", this._currentState);
                 }
 
             }
