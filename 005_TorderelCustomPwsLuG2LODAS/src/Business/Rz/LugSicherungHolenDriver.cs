@@ -352,8 +352,8 @@ namespace Torderel.Custom.Pws.LuG2LODAS.Business.Rz
                 // Löschen der Consult DB Directories
                 foreach (var rzOrder in _rzData.RzFldMgr.CurrentRzFolder.Orders.Values)
                 {
-                    // Int32.Parse throws for non-numeric values, which ends in the wrapped
-                    // exception below.
+                    // Int32.Parse throws for non-numeric values, which ends in the error report
+                    // below.
                     var berater = Int32.Parse(_berater);
                     var mandant = Int32.Parse(_mandant);
                     Common.DatabaseService.DeleteConsultClientDirectory(berater, mandant);
@@ -364,8 +364,12 @@ namespace Torderel.Custom.Pws.LuG2LODAS.Business.Rz
             }
             catch (Exception ex)
             {
+                // Runs on the watcher's thread, where nothing catches a rethrow: the failure goes
+                // to the subscribers as an error state instead.
                 LoggingService.Log(LogLevelEnum.Error, ex.Message);
-                throw new Exception("Error", ex);
+                this._currentState = LugSicherungState.Error;
+                // "Die Erstbestückung konnte nicht durchgeführt werden."
+                this.RaiseRzDataInfo(0, null, "117", this._currentState);
             }
         }
         /// <summary>
